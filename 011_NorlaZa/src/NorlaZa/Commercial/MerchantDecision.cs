@@ -1,0 +1,9 @@
+namespace NorlaZa
+{
+    public enum MerchantDecision
+    {
+        RequestChipApproval=0,
+        RequestOnlineTransaction,
+        RequestChipDecline,
+    }
+}

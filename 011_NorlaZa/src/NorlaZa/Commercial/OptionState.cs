@@ -1,0 +1,10 @@
+namespace NorlaZa
+{
+    public enum OptionState
+    {
+        NotSupported = -1,
+        Disabled,
+        Enabled,
+        AlwaysOn,
+    }
+}

@@ -1,0 +1,8 @@
+namespace NorlaZa
+{
+    public enum ProcessingConnecvitityStatus
+    {
+        OnlineProcessingDown=0,
+        OnlineProcessingAvailable,
+    }
+}

@@ -348,6 +348,7 @@ namespace TaldeToAugustaKBSpeed
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Augusta Speed";
             this.Shown += new System.EventHandler(this.AugustaSpeedMain_Shown);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.AugustaSpeedMain_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.picIcon)).EndInit();
             this.pnlTitle.ResumeLayout(false);
             this.pnlTitle.PerformLayout();

@@ -1,0 +1,11 @@
+using System;
+
+namespace Example
+{
+    static class AugustaExample
+    {
+        public static void Run()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Example
+{
+    static class TaldeToExample
+    {
+        public static void Run(string url)
+        {
+        }
+    }
+}

@@ -281,7 +281,7 @@ namespace TaldeTo
 					Utility.and(Utility.required("siteid", siteid.ToString())) +
 					Utility.and(Utility.required("gateid", gateid.ToString())) +
 					Utility.and(Utility.required("filetype", filetype)) +
-					Utility.and(Utility.required("imagedata", imagedata))
+					Utility.and(Utility.required("imagedata", Utility.UrlEncode(imagedata)))
 				);
 			}
 		}

@@ -15,7 +15,7 @@ namespace TaldeTo
 
         protected List<string> AllowedKeyFactory()
         {
-            List<string> keys = new List<string>();
+            List<string> keys = AllowedKeys;
             if (!Load(true))
             {
                 Default_Keys(true, keys);
@@ -26,7 +26,7 @@ namespace TaldeTo
 
         protected List<string> ForbiddenKeyFactory()
         {
-            List<string> keys = new List<string>();
+            List<string> keys = ForbiddenKeys;
             if (!Load(false))
             {
                 Default_Keys(false, keys);

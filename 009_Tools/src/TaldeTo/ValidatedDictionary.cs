@@ -26,7 +26,7 @@ namespace TaldeTo {
     public static string FieldList_FileName() {
       var assyloc = System.IO.Path.GetDirectoryName(Path.GetFullPath(Assembly.GetEntryAssembly().Location));
       if (!Directory.Exists(assyloc)) { Directory.CreateDirectory(assyloc); }
-      var file = assyloc + "\\FieldDefinitions.cfg";
+      var file = Path.Combine(assyloc, "FieldDefinitions.cfg");
       return file;
     }
 

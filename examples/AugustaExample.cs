@@ -34,14 +34,15 @@ namespace Example
             args = Call("Augusta_icc.IDTech_icc", "icc_powerOnICC", new byte[0]);
             Console.WriteLine("ATR: " + Common.getHexStringFromBytes((byte[])args[0]));
 
-            // EMV (007): add here
+            // EMV (007) and the parser (008)
+            AugustaEmvExample.Run();
 
             Profile.closeAllDevices();
         }
 
         // calls the module function of that name (as the host does) and prints its return code; gives back the
         // arguments, ref arguments as the function set them
-        static object[] Call(string module, string function, params object[] args)
+        internal static object[] Call(string module, string function, params object[] args)
         {
             MethodInfo method = modules.GetType(module, true)
                 .GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)

@@ -5,8 +5,8 @@
 //   78 46 02 / 20 / 03 <ascii> serial number, model number, serial number written
 //   78|72 53 01 <id> <len> <v> a configuration value written: ACK (LED/beeper controller, encryption, key type/format,
 //                              ICC notification and function); 78|72 52 01 <id>: ACK 01 id <len hi> <len lo> value...
-//   50 01 30 / 50 01 32        MSR armed for a swipe / cancelled: a swipe while armed goes to the host
-//                              (IDT_Device.processReceivedData), once
+//   50 01 30 / 50 01 32        MSR armed for a swipe / cancelled: a swipe disarms it (the reader sends the swipe to
+//                              the host in its own formats: AugustaReader.Emv.cs)
 //   46 4D 01 / 46 4D 03 <len hi> <len lo> <list> [MAC length]   white list read ({ len lo, len hi, list... }) / written
 //   72 46 6E / 4D / 24         ICC power on (ACK + ATR) / off / reader status (bit 0 card in, bit 1 powered,
 //                              bit 2 ICC_READER_STATUS.CARD_IN_EMV_MODE)
@@ -63,13 +63,12 @@ namespace IDTechSDK
             apduCounter = 0;
         }
 
-        // a swipe while armed is sent to the host as the reader's data
+        // a swipe disarms the MSR
         static partial void swipedModules(byte[] data)
         {
             if (!MsrArmed || !open)
                 return;
             MsrArmed = false;
-            IDT_Device.processReceivedData(IDT_Device.getDeviceType(), data);
         }
 
         // the reply payload to cmd, or null when cmd is not one of these

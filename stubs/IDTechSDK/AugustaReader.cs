@@ -35,8 +35,8 @@ namespace IDTechSDK
         public const byte SPEED = 0x12;
 
         // NAK codes (NAK, hi, lo)
-        public const int ERROR_UNKNOWN_COMMAND = 0x0001;
-        public const int ERROR_BAD_LENGTH = 0x0002;
+        public const int ERROR_UNKNOWN_COMMAND = 0x0010;
+        public const int ERROR_BAD_LENGTH = 0x0011;
 
         public static string FirmwareVersion = "Augusta KB FW v1.01";
         public static string BatteryVoltage = "5.00";

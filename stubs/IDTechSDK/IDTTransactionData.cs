@@ -1,5 +1,5 @@
 // Stand-in for ID TECH's SDK (IDTechSDK): IDTTransactionData, the card/transaction data the host hands on through
-// its callback; the fields the Augusta modules set and read. setTransactionAttributes is filled with issue 6.
+// its callback; the fields the Augusta modules set and read.
 namespace IDTechSDK
 {
     public partial class IDTTransactionData
@@ -55,9 +55,13 @@ namespace IDTechSDK
         public string pin_pinblock;
         public string pin_KeyEntry;
 
-        // the card data's attribute byte into the data's fields
+        // the card data's attribute byte into the data's fields: bit 1 set, the data is encrypted under a BDK
+        // (DUKPT) key, else under an NGA key
         public static void setTransactionAttributes(byte attribute, ref IDTTransactionData data)
         {
+            if (data == null)
+                return;
+            data.captureEncryptType = (attribute & 0x02) == 0x02 ? CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_BDK : CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_NGA;
         }
     }
 }

@@ -35,6 +35,7 @@ namespace IDTechSDK
             if (expectNoResponse)
             {
                 expectNoResponse = false;
+                response = new byte[] { Common.ACK };  // the link took the command
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
             if (reply == null || reply.Length == 0)

@@ -40,6 +40,7 @@ namespace IDTechSDK
         public static void resumeListen()
         {
             listening = true;
+            AugustaReader.SendHeld();
         }
     }
 }

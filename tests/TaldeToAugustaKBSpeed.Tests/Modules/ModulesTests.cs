@@ -82,6 +82,16 @@ namespace TaldeToAugustaKBSpeed.Tests.Modules
             Assert.Equal(Success, Msr.msr_setWhiteList(list, null));
             Assert.Equal(Success, Msr.msr_RetrieveWhiteList(ref value));
             Assert.Equal(list, value);
+
+            // the MSR data of a swipe given to the armed reader reaches the host's callback; the swipe disarms it
+            IDTTransactionData swiped = null;
+            IDT_Device.setCallback((state, data, card, emv, rt) => swiped = card ?? swiped);
+            Assert.Equal(Success, Msr.msr_startMSRSwipe(5));
+            AugustaReader.Swipe(System.Text.Encoding.ASCII.GetBytes("%B4111111111111111^TEST/CARD^2512101?;4111111111111111=2512101?"));
+            IDT_Device.setCallback(null);
+            Assert.False(AugustaReader.MsrArmed);
+            Assert.Equal(";411111******1111=2512101?", swiped.msr_track2);
+            Assert.Equal(swiped.msr_track2.Length, swiped.msr_track2Length);
         }
 
         // J14: power on gives the card's ATR; an APDU exchange answers with SW1 SW2 and counts in the KSN; an empty APDU

@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using IDTechSDK;
+using Xunit;
+using EmvModule = Augusta_emv.IDTech_emv;
+using Msr = Augusta_KB_msr.IDTech_msr;
+
+namespace TaldeToAugustaKBSpeed.Tests.Emv
+{
+    // The EMV module (007) and the parser (008) on the simulated reader, opened as the SDK host opens it; what the
+    // reader sends reaches the callback a caller registers.
+    public class EmvTests : IDisposable
+    {
+        const RETURN_CODE Success = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+        const string Track1 = "%B4111111111111111^DOE/JOHN^2512101000000000?";
+        const string Track2 = ";4111111111111111=25121010000000000?";
+        const string Track3 = ";011234567890123456=7247241000000000?";
+        static readonly byte[] Terminal = Common.getByteArray("9F1C085445524D303030319F1A0208405F2A020840");
+        static readonly byte[] Aid = Common.getByteArray("A0000000031010");
+        static readonly byte[] AidTlv = Common.getByteArray("9F0902008C9F1B0400003A985F360102");
+
+        class Call
+        {
+            public DeviceState State;
+            public IDTTransactionData Data;
+            public RETURN_CODE Rt;
+        }
+
+        readonly List<Call> calls = new List<Call>();
+
+        public EmvTests()
+        {
+            AugustaReader.PowerUp();
+            Profile.resumeListen();
+            IDT_Device.resetSDKStatus();
+            Assert.True(Profile.discoverDevice());
+            IDT_Device.setCallback((state, data, card, emv, rt) => calls.Add(new Call { State = state, Data = card, Rt = rt }));
+        }
+
+        public void Dispose()
+        {
+            IDT_Device.setCallback(null);
+        }
+
+        static byte[] Swipe(string card)
+        {
+            byte[] data = System.Text.Encoding.ASCII.GetBytes(card);
+            AugustaReader.Swipe(data);
+            return data;
+        }
+
+        // J16: terminal data and an AID set are what is retrieved, then removed; a transaction started, then cancelled.
+        [Fact]
+        public void Emv_TerminalDataAndAid_SetRetrievedRemoved_TransactionStartedAndCancelled()
+        {
+            byte[] tlv = null;
+            Assert.Equal(Success, EmvModule.emv_setTerminalData(Terminal));
+            Assert.Equal(Success, EmvModule.emv_retrieveTerminalData(ref tlv));
+            Assert.Equal(Terminal, tlv);
+
+            byte[][] aids = null;
+            Assert.Equal(Success, EmvModule.emv_setApplicationData(Aid, AidTlv));
+            Assert.Equal(Success, EmvModule.emv_retrieveAIDList(ref aids));
+            Assert.Equal(new[] { Aid }, aids);
+            Assert.Equal(Success, EmvModule.emv_retrieveApplicationData(Aid, ref tlv));
+            Assert.Equal(AidTlv, tlv);
+
+            Assert.Equal(Success, EmvModule.emv_removeApplicationData(Aid));
+            Assert.Equal((RETURN_CODE)AugustaReader.ERROR_NOT_FOUND, EmvModule.emv_retrieveApplicationData(Aid, ref tlv));
+            Assert.Equal(Success, EmvModule.emv_removeTerminalData());
+            Assert.Equal((RETURN_CODE)AugustaReader.ERROR_NOT_FOUND, EmvModule.emv_retrieveTerminalData(ref tlv));
+
+            Assert.Equal(Success, EmvModule.emv_startTransaction(1.23, 0, 2, 0, 30, null, false));
+            Assert.True(AugustaReader.TransactionStarted);
+            Assert.Equal("000000000123", AugustaReader.TransactionTags["9F02"]);
+            Assert.True(IDT_Device.emvEvent);
+            Assert.Equal(Success, EmvModule.emv_cancelTransaction());
+            Assert.False(AugustaReader.TransactionStarted);
+            Assert.False(IDT_Device.emvEvent);
+            Assert.Contains(calls, c => c.State == DeviceState.ExchangeTxnData);
+        }
+
+        // J17: a swipe in the reader's plaintext and encrypted formats, a notification and an unknown frame reach the
+        // callback as IDTTransactionData.
+        [Fact]
+        public void Parse_Swipes_Notification_UnknownFrame_ReachTheCallback()
+        {
+            Assert.Equal(Success, Msr.msr_setSwipeEncryption(0));
+            Swipe(Track1 + Track2);
+            IDTTransactionData plain = calls.Single().Data;
+            Assert.Equal(DeviceState.IDT_Device_StartTransaction, calls.Single().State);
+            Assert.Equal(EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_MSR, plain.Event);
+            Assert.Equal(Track1.TrimEnd('?'), plain.msr_track1);
+            Assert.Equal(Track1.Length - 1, plain.msr_track1Length);
+            Assert.Equal(Track2.TrimEnd('?'), plain.msr_track2);
+            Assert.Equal(Track2.Length - 1, plain.msr_track2Length);
+
+            Assert.Equal(Success, Msr.msr_setSwipeEncryption(1));
+            Swipe(Track1 + Track2 + Track3);
+            IDTTransactionData enc = calls.Last().Data;
+            Assert.Equal(EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_MSR, enc.Event);
+            Assert.Equal("%B411111******1111^DOE/JOHN^2512101000000000?", enc.msr_track1);
+            Assert.Equal(";411111******1111=25121010000000000?", enc.msr_track2);
+            Assert.Equal(";011234********3456=7247241000000000?", enc.msr_track3);
+            Assert.Equal(new[] { Track1.Length, Track2.Length, Track3.Length }, new[] { enc.msr_track1Length, enc.msr_track2Length, enc.msr_track3Length });
+            Assert.Equal(48, enc.msr_encTrack1.Length);
+            Assert.Equal(20, enc.msr_hashTrack3.Length);
+            Assert.Equal(10, enc.msr_KSN.Length);
+            Assert.Equal(CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_BDK, enc.captureEncryptType);
+
+            Assert.Equal(Success, EmvModule.emv_startTransaction(5, 0, 2, 0, 30, null, false));
+            Assert.Equal(Success, EmvModule.emv_cancelTransaction());
+            Call note = calls.Last();
+            Assert.Equal(DeviceState.IDT_Device_NotificationReceived, note.State);
+            Assert.Equal(EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_CANCEL_TRANSACTION, note.Data.Notification);
+
+            AugustaReader.Send(new byte[] { 0x02, 0x3F, 0x03 });
+            IDTTransactionData unknown = calls.Last().Data;
+            Assert.Equal(EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_UNKNOWN, unknown.Event);
+            Assert.Null(unknown.msr_track1);
+        }
+
+        // J16: a transaction authenticated, answered to a callback and completed with the host's answer; a card swiped
+        // during another ends it with its tracks and tags, which the transaction result then gives.
+        [Fact]
+        public void Transaction_CompletedByTheHost_OrEndedByASwipe()
+        {
+            Assert.Equal(Success, EmvModule.emv_startTransaction(2.5, 0, 2, 0, 30, Common.getByteArray("9F3303E0F8C8"), false));
+            Assert.Equal(Success, EmvModule.emv_authenticateTransaction(null));
+            Assert.Equal(Success, EmvModule.emv_callbackResponseMSR(Common.getByteArray("3B34")));
+            Assert.Equal(Success, EmvModule.emv_completeTransaction(false, Common.getByteArray("3030"), null, null, null));
+            Assert.False(AugustaReader.TransactionStarted);
+            Assert.Equal("3030", AugustaReader.TransactionTags["8A"]);
+
+            Assert.Equal(Success, EmvModule.emv_startTransaction(7, 0, 2, 0, 30, null, false));
+            Swipe(Track1 + Track2);
+            IDTTransactionData result = calls.Last().Data;
+            Assert.Equal(EMV_RESULT_CODE.EMV_RESULT_MSD_SUCCESSFULL, result.emv_resultCode);
+            Assert.Equal(Track2, result.msr_track2);
+            Assert.Equal("000000000700", Common.processTLVUnencrypted(result.emv_unencryptedTags)["9F02"]);
+
+            IDTTransactionData tags = null;
+            Assert.Equal(Success, EmvModule.emv_retrieveTransactionResult(Common.getByteArray("9F025A9F03"), ref tags));
+            Dictionary<string, string> read = Common.processTLVUnencrypted(tags.emv_unencryptedTags);
+            Assert.Equal(new[] { "9F02", "5A", "9F03" }, read.Keys);
+            Assert.Equal("4111111111111111", read["5A"]);
+        }
+
+        // J16: CAPKs and CRL entries set are what is listed and retrieved, then removed.
+        [Fact]
+        public void CapksAndCrls_ListedRetrievedRemoved()
+        {
+            byte[] key = Common.getByteArray("A00000000399010100030100010123456789ABCDEF");
+            byte[] id = key.Take(6).ToArray();
+            byte[] got = null;
+            Assert.Equal(Success, EmvModule.emv_setCAPK(key));
+            Assert.Equal(Success, EmvModule.emv_retrieveCAPKList(ref got));
+            Assert.Equal(id, got);
+            Assert.Equal(Success, EmvModule.emv_retrieveCAPK(id, ref got));
+            Assert.Equal(key, got);
+            Assert.Equal(Success, EmvModule.emv_removeCAPK(id));
+            Assert.Equal((RETURN_CODE)AugustaReader.ERROR_NOT_FOUND, EmvModule.emv_retrieveCAPK(id, ref got));
+
+            byte[] crl = Common.getByteArray("A00000000399000001A00000000399000002");
+            Assert.Equal(Success, EmvModule.emv_setCRL(crl));
+            Assert.Equal(Success, EmvModule.emv_removeCRL(crl.Take(9).ToArray()));
+            Assert.Equal(Success, EmvModule.emv_retrieveCRLList(ref got));
+            Assert.Equal(crl.Skip(9), got);
+            Assert.Equal((RETURN_CODE)AugustaReader.ERROR_NOT_FOUND, EmvModule.emv_removeCRL(crl.Take(9).ToArray()));
+            Assert.Equal(Success, EmvModule.emv_removeAllCRL());
+            Assert.Equal(Success, EmvModule.emv_retrieveCRLList(ref got));
+            Assert.Empty(got);
+        }
+
+        // The checks the functions rest on: inputs they reject, functions that build no command, a transaction command
+        // the reader refuses (NAK mapped to RETURN_CODE, reported to the callback), a closed reader.
+        [Fact]
+        public void RejectedInputsAndRefusals_MapToReturnCodes()
+        {
+            Assert.Equal(RETURN_CODE.LIB_PARAM_INVALID, EmvModule.emv_setTerminalData(null));
+            Assert.Equal(RETURN_CODE.LIB_PARAM_INVALID, EmvModule.emv_setTerminalData(new byte[] { 0x9F, 0x1C, 0x08, 0x54 }));
+            Assert.Equal(RETURN_CODE.LIB_PARAM_INVALID, EmvModule.emv_setApplicationData(Aid, new byte[0]));
+            byte[] key = null;
+            Assert.Equal(RETURN_CODE.LIB_PARAM_INVALID, EmvModule.emv_retrieveCAPK(new byte[5], ref key));
+            string id = null;
+            Assert.Equal(RETURN_CODE.FAILED, EmvModule.emv_getTerminalID(ref id));
+            Assert.Equal(RETURN_CODE.FAILED, EmvModule.emv_setTerminalID("TERM0001"));
+
+            Assert.Equal((RETURN_CODE)AugustaReader.ERROR_NO_TRANSACTION, EmvModule.emv_authenticateTransaction(null));
+            Assert.Contains(calls, c => c.State == DeviceState.EMVError && c.Rt == (RETURN_CODE)AugustaReader.ERROR_NO_TRANSACTION);
+
+            AugustaReader.Unplug();
+            Assert.Equal(RETURN_CODE.DEVICE_NOT_OPEN_ERROR, EmvModule.emv_retrieveTerminalData(ref key));
+        }
+    }
+}

@@ -10,6 +10,8 @@
 //   swipe encryption setting 0x4C is unset or '0', else in the enhanced MSR format: masked tracks, the tracks TDES-CBC
 //   encrypted under the reader's data key, their SHA-1 hashes and the KSN (counting up a swipe);
 //   a swipe while a transaction is started ends it: 03 <result> 00 <length hi lo> <len1 track1 len2 track2 TLVs>;
+//   a transaction the host completed ends the same way, no tracks, ReplyTime after the reader's ACK: approved
+//   (online) when the host was reached and answered 8A "3030", else declined (online, or offline when not reached);
 //   a transaction cancelled: the notification STX 'N' <EVENT_NOTIFICATION_CANCEL_TRANSACTION> ETX.
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +25,7 @@ namespace IDTechSDK
         public const byte SWIPE_ENCRYPTION = 0x4C;
         public const int ERROR_NOT_FOUND = 0x0040;
         public const int ERROR_NO_TRANSACTION = 0x0041;
+        public static int ReplyTime = 100;  // ms
 
         public static string EmvKernelVersion = "Augusta EMV L2 Kernel v1.00";
         public static byte[] TerminalData;
@@ -238,7 +241,15 @@ namespace IDTechSDK
             foreach (KeyValuePair<string, string> t in Common.processTLVUnencrypted(Common.subBytes(cmd, op == 0x02 ? 7 : 5, cmd.Length)))
                 TransactionTags[t.Key] = t.Value;
             if (op == 0x03)
-                TransactionStarted = false;
+            {
+                string answer;
+                bool reached = cmd.Length > 4 && cmd[4] == 0x01;
+                EMV_RESULT_CODE code = !reached ? EMV_RESULT_CODE.EMV_RESULT_ONL_DECLINED_BYTERMINAL_OFFLN
+                    : TransactionTags.TryGetValue("8A", out answer) && answer == "3030" ? EMV_RESULT_CODE.EMV_RESULT_ONL_APPROVED_BYTERMINAL_ONL
+                    : EMV_RESULT_CODE.EMV_RESULT_ONL_DECLINED_BYTERMINAL_ONL;
+                byte[] result = transactionResult(code, "", "");
+                System.Threading.Tasks.Task.Delay(ReplyTime).ContinueWith(t => Send(result));
+            }
             return Ack();
         }
 
@@ -247,7 +258,12 @@ namespace IDTechSDK
             string[] tracks = splitTracks(Encoding.ASCII.GetString(data));
             byte[] setting = GetSetting(SWIPE_ENCRYPTION);
             if (TransactionStarted)
-                Send(transactionResult(tracks));
+            {
+                // the card's PAN (5A) joins the transaction's tags
+                string pan = new string(tracks[1].Skip(1).TakeWhile(char.IsDigit).ToArray());
+                TransactionTags["5A"] = pan.Length % 2 == 0 ? pan : pan + "F";
+                Send(transactionResult(EMV_RESULT_CODE.EMV_RESULT_MSD_SUCCESSFULL, tracks[0], tracks[1]));
+            }
             else if (setting != null && setting.Length > 0 && setting[0] != (byte)'0')
                 Send(encryptedSwipe(tracks));
             else
@@ -269,17 +285,15 @@ namespace IDTechSDK
             return tracks;
         }
 
-        // the card's data ends the transaction: its PAN (5A) joins the transaction's tags
-        static byte[] transactionResult(string[] tracks)
+        // the transaction ends: its result, the card's tracks (none when the host completed it) and its tags
+        static byte[] transactionResult(EMV_RESULT_CODE code, string track1, string track2)
         {
             TransactionStarted = false;
-            string pan = new string(tracks[1].Skip(1).TakeWhile(char.IsDigit).ToArray());
-            TransactionTags["5A"] = pan.Length % 2 == 0 ? pan : pan + "F";
             List<byte> data = new List<byte>();
-            data.AddRange(withCount(Encoding.ASCII.GetBytes(tracks[0])));
-            data.AddRange(withCount(Encoding.ASCII.GetBytes(tracks[1])));
+            data.AddRange(withCount(Encoding.ASCII.GetBytes(track1)));
+            data.AddRange(withCount(Encoding.ASCII.GetBytes(track2)));
             data.AddRange(Common.encodeTags(TransactionTags));
-            byte[] head = { 0x03, (byte)EMV_RESULT_CODE.EMV_RESULT_MSD_SUCCESSFULL, 0x00, (byte)(data.Count >> 8), (byte)data.Count };
+            byte[] head = { 0x03, (byte)code, 0x00, (byte)(data.Count >> 8), (byte)data.Count };
             return Common.combineByteArrays(head, data.ToArray());
         }
 

@@ -94,6 +94,7 @@ namespace IDTechSDK
                 Leds.Clear();
                 IccLed = 0;
                 Beeps = 0;
+                DataKeyLoaded = true;
                 settings.Clear();
                 settings[SPEED] = new byte[] { 0x33 };  // interface speed '3' at power-up
                 powerUpModules();

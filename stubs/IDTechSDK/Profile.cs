@@ -13,6 +13,7 @@ namespace IDTechSDK
             if (!AugustaReader.IsPlugged)
                 return false;
             AugustaReader.Open();
+            IDT_Device.needCheckDataKeyExist = true;  // the first transaction checks the reader's data key
             IDT_Device.setDeviceType(IDT_DEVICE_Types.IDTECH_DEVICE_AUGUSTA_KB, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_AUGUSTA);
             return true;
         }

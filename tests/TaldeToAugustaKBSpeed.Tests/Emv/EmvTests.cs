@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using IDTechSDK;
 using Xunit;
 using EmvModule = Augusta_emv.IDTech_emv;
@@ -35,7 +36,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             Profile.resumeListen();
             IDT_Device.resetSDKStatus();
             Assert.True(Profile.discoverDevice());
-            IDT_Device.setCallback((state, data, card, emv, rt) => calls.Add(new Call { State = state, Data = card, Rt = rt }));
+            IDT_Device.setCallback((state, data, card, emv, rt) => { lock (calls) calls.Add(new Call { State = state, Data = card, Rt = rt }); });
         }
 
         public void Dispose()
@@ -50,7 +51,16 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             return data;
         }
 
-        // J16: terminal data and an AID set are what is retrieved, then removed; a transaction started, then cancelled.
+        // what the reader sends after a reply reaches the callback on another thread
+        IDTTransactionData WaitForCard(Func<IDTTransactionData, bool> match)
+        {
+            IDTTransactionData found = null;
+            Assert.True(SpinWait.SpinUntil(() => { lock (calls) return (found = calls.Select(c => c.Data).LastOrDefault(d => d != null && match(d))) != null; }, 5000));
+            return found;
+        }
+
+        // J16: terminal data and an AID set are what is retrieved, then removed; a transaction started (its key check
+        // agrees with 006's: the data key is out), then cancelled.
         [Fact]
         public void Emv_TerminalDataAndAid_SetRetrievedRemoved_TransactionStartedAndCancelled()
         {
@@ -71,7 +81,9 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             Assert.Equal(Success, EmvModule.emv_removeTerminalData());
             Assert.Equal((RETURN_CODE)AugustaReader.ERROR_NOT_FOUND, EmvModule.emv_retrieveTerminalData(ref tlv));
 
+            AugustaReader.DataKeyLoaded = false;
             Assert.Equal(Success, EmvModule.emv_startTransaction(1.23, 0, 2, 0, 30, null, false));
+            Assert.False(IDT_Device.isCheckDataKeyExist);
             Assert.True(AugustaReader.TransactionStarted);
             Assert.Equal("000000000123", AugustaReader.TransactionTags["9F02"]);
             Assert.True(IDT_Device.emvEvent);
@@ -121,8 +133,9 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             Assert.Null(unknown.msr_track1);
         }
 
-        // J16: a transaction authenticated, answered to a callback and completed with the host's answer; a card swiped
-        // during another ends it with its tracks and tags, which the transaction result then gives.
+        // J16: a transaction authenticated, answered to a callback and completed with the host's answer, which the
+        // reader's final result gives, and a swipe after it reaches the callback; a card swiped during another ends it
+        // with its tracks and tags, which the transaction result then gives.
         [Fact]
         public void Transaction_CompletedByTheHost_OrEndedByASwipe()
         {
@@ -131,7 +144,12 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             Assert.Equal(Success, EmvModule.emv_callbackResponseMSR(Common.getByteArray("3B34")));
             Assert.Equal(Success, EmvModule.emv_completeTransaction(false, Common.getByteArray("3030"), null, null, null));
             Assert.False(AugustaReader.TransactionStarted);
-            Assert.Equal("3030", AugustaReader.TransactionTags["8A"]);
+            IDTTransactionData final = WaitForCard(d => d.Event == EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV);
+            Assert.Equal(EMV_RESULT_CODE.EMV_RESULT_ONL_APPROVED_BYTERMINAL_ONL, final.emv_resultCode);
+            Assert.Equal("3030", Common.processTLVUnencrypted(final.emv_unencryptedTags)["8A"]);
+            Assert.False(IDT_Device.emvEvent);
+            Swipe(Track1 + Track2);
+            Assert.Equal(EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_MSR, calls.Last().Data.Event);
 
             Assert.Equal(Success, EmvModule.emv_startTransaction(7, 0, 2, 0, 30, null, false));
             Swipe(Track1 + Track2);

@@ -25,7 +25,7 @@ namespace IDTechSDK
         public const byte SWIPE_ENCRYPTION = 0x4C;
         public const int ERROR_NOT_FOUND = 0x0040;
         public const int ERROR_NO_TRANSACTION = 0x0041;
-        public static int ReplyTime = 100;  // ms
+        public const int ReplyTime = 100;  // ms
 
         public static string EmvKernelVersion = "Augusta EMV L2 Kernel v1.00";
         public static byte[] TerminalData;

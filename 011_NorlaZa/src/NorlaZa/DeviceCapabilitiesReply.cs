@@ -17,30 +17,13 @@ namespace NorlaZa
             public TransactionFlow transactionflow = new TransactionFlow();
             public Encryption encryption = new Encryption();
 
-            public static OptionState _credit;
-            public static OptionState _debit;
-            public static OptionState _gift;
-            public static OptionState _loyalty;
-            public static OptionState _checks;
-            public static OptionState _keyed;
-            public static OptionState _swiped;
-            public static OptionState _emv;
-            public static OptionState _PIN;
-            public static OptionState _contactlessmsr;
-            public static OptionState _contactlessemv;
-            public static OptionState _surcharge;
-            public static OptionState _tip;
-            public static OptionState _cashback;
-            public static OptionState _tax;
-            public static OptionState _signature;
-            public static OptionState _receipt;
-            public static OptionState _customform;
-            public static OptionState _customprompt;
-            public static OptionState _customsignature;
-            public static string _carddata;
-
             public class PaymentTypes
             {
+                public OptionState _credit;
+                public OptionState _debit;
+                public OptionState _gift;
+                public OptionState _loyalty;
+                public OptionState _checks;
                 public OptionState credit { get { return _credit; } }
                 public OptionState debit { get { return _debit; } }
                 public OptionState gift { get { return _gift; } }
@@ -49,6 +32,12 @@ namespace NorlaZa
             }
             public class EntryTypes
             {
+                public OptionState _keyed;
+                public OptionState _swiped;
+                public OptionState _emv;
+                public OptionState _PIN;
+                public OptionState _contactlessmsr;
+                public OptionState _contactlessemv;
                 public OptionState keyed { get { return _keyed; } }
                 public OptionState swiped { get { return _swiped; } }
                 public OptionState emv { get { return _emv; } }
@@ -58,6 +47,15 @@ namespace NorlaZa
             }
             public class TransactionFlow
             {
+                public OptionState _surcharge;
+                public OptionState _tip;
+                public OptionState _cashback;
+                public OptionState _tax;
+                public OptionState _signature;
+                public OptionState _receipt;
+                public OptionState _customform;
+                public OptionState _customprompt;
+                public OptionState _customsignature;
                 public OptionState surcharge { get { return _surcharge; } }
                 public OptionState tip { get { return _tip; } }
                 public OptionState cashback { get { return _cashback; } }
@@ -70,7 +68,8 @@ namespace NorlaZa
             }
             public struct Encryption
             {
-                string carddata { get { return _carddata; } }
+                public string _carddata;
+                public string carddata { get { return _carddata; } }
             }
         }
 

@@ -39,6 +39,12 @@ namespace TaldeToAugustaKBSpeed.Tests.NorlaZa
             Assert.Equal("7", spread["amount"]);
             Assert.Equal("12", spread["batch"]);
             Assert.False(spread.ContainsKey("extras"));
+
+            // a request whose ssl is still unset lists what is set
+            var request = Converters.FromObjectToDictionary(new DeviceConnectRequest { commport = "COM3" });
+            Assert.Equal("COM3", request["commport"]);
+            Assert.Equal("-1", request["baudrate"]);
+            Assert.False(request.ContainsKey("ssl"));
         }
 
         [Fact]
@@ -54,6 +60,11 @@ namespace TaldeToAugustaKBSpeed.Tests.NorlaZa
             var reply = (DeviceConnectReply)Converters.FromDictionaryToObject(
                 new Dictionary<string, string> { { "devicemake", "ID TECH" } }, new DeviceConnectReply());
             Assert.Equal("ID TECH", reply.deviceMake);
+
+            var request = (DeviceConnectRequest)Converters.FromDictionaryToObject(
+                new Dictionary<string, string> { { "CommPort", "COM3" }, { "baudrate", "9600" } }, new DeviceConnectRequest { commport = null });
+            Assert.Equal("COM3", request.commport);
+            Assert.Equal(9600, request.baudrate);
         }
 
         [Fact]
@@ -71,6 +82,19 @@ namespace TaldeToAugustaKBSpeed.Tests.NorlaZa
             Assert.Equal("3", list.Element("amount").Value);
             Assert.Equal("Int32", (string)list.Element("amount").Attribute("Type"));
             Assert.Equal("DictionaryOfStringOfString", (string)list.Element("extras").Attribute("Type"));
+        }
+
+        // Each capabilities reply keeps its own device's values, the card data encryption among them.
+        [Fact]
+        public void DeviceCapabilitiesReply_keeps_each_devices_values()
+        {
+            var augusta = new DeviceCapabilitiesReply();
+            var other = new DeviceCapabilitiesReply();
+            augusta.capabilities.paymenttypes._credit = OptionState.Enabled;
+            augusta.capabilities.encryption._carddata = "TDES";
+            other.capabilities.paymenttypes._credit = OptionState.NotSupported;
+            Assert.Equal(OptionState.Enabled, augusta.capabilities.paymenttypes.credit);
+            Assert.Equal("TDES", Converters.Serialize(augusta).Element("capabilities").Element("encryption").Element("carddata").Value);
         }
     }
 }

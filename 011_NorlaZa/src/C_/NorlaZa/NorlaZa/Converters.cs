@@ -40,6 +40,7 @@ namespace NorlaZa
             {
                 // Get property value
                 var value = item.GetValue(obj);
+                if (value == null) continue;
 
                 // If special dictionary like property, copy dictionary
                 if (value.GetType().Name.StartsWith("Dictionary"))
@@ -77,7 +78,7 @@ namespace NorlaZa
                 var value = item.GetValue(result);
 
                 // If special dictionary like property, copy dictionary
-                if (value.GetType().Name.StartsWith("Dictionary"))
+                if (item.PropertyType.Name.StartsWith("Dictionary"))
                 {
                     _dict = (Dictionary<string, string>)item.GetValue(result);
                     break;
@@ -105,14 +106,14 @@ namespace NorlaZa
                         var value = item.GetValue(result);
 
                         // Determine data type of the property
-                        if (value.GetType().Name.ToLower() == "int32")
+                        if (item.PropertyType.Name.ToLower() == "int32")
                         {
                             // Copy incoming value into the property
                             int intValue;
                             int.TryParse(dict_value, out intValue);
                             item.SetValue(result, intValue);
                         }
-                        else if (value.GetType().Name.ToLower() == "string")
+                        else if (item.PropertyType.Name.ToLower() == "string")
                         {
                             // Copy incoming value into the property
                             item.SetValue(result, dict_value);

@@ -276,11 +276,11 @@ namespace TaldeTo
 			{
 				return Utility.parameters
 				(
-					Utility.required("username", username) +
-					Utility.and(Utility.defaulted("password", password, "")) +
-					Utility.and(Utility.required("siteid", siteid.ToString())) +
-					Utility.and(Utility.required("gateid", gateid.ToString())) +
-					Utility.and(Utility.required("filetype", filetype)) +
+					Utility.required("username", Utility.UrlEncode(username)) +
+					Utility.and(Utility.defaulted("password", Utility.UrlEncode(password), "")) +
+					Utility.and(Utility.required("siteid", Utility.UrlEncode(siteid.ToString()))) +
+					Utility.and(Utility.required("gateid", Utility.UrlEncode(gateid.ToString()))) +
+					Utility.and(Utility.required("filetype", Utility.UrlEncode(filetype))) +
 					Utility.and(Utility.required("imagedata", Utility.UrlEncode(imagedata)))
 				);
 			}

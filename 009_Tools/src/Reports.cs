@@ -1003,10 +1003,10 @@ namespace TaldeTo
 			public string Serialize()
 			{
 				return ( Utility.parameters(
-					Utility.required( "username", username ) +
-					Utility.and( Utility.defaulted( "password", password, "" ) ) +
-					Utility.and( Utility.required( "startdate", startdate ) ) +
-					Utility.and( Utility.required( "enddate", enddate ) ) +
+					Utility.required( "username", Utility.UrlEncode( username ) ) +
+					Utility.and( Utility.defaulted( "password", Utility.UrlEncode( password ), "" ) ) +
+					Utility.and( Utility.required( "startdate", Utility.UrlEncode( startdate ) ) ) +
+					Utility.and( Utility.required( "enddate", Utility.UrlEncode( enddate ) ) ) +
 					Utility.and( Utility.required( "recordcountonly", recordcountonly ? "true" : "false" ) ) +
 					Utility.and( Utility.required( "maxrecords", maxrecords.ToString() ) ) +
 					Utility.and( Utility.required( "searchxml",

@@ -276,6 +276,9 @@ namespace TaldeTo
 			objOutput.invoiceno = Utility.XMLExtract (StrDataBlock, "invoiceno");
 			objOutput.corporatecardindicator = Utility.XMLExtract (StrDataBlock, "corporatecardindicator");
 			objOutput.processor_token = Utility.XMLExtract (StrDataBlock, "processor_token");
+			objOutput.approvedamt = Utility.XMLExtract (StrDataBlock, "approvedamt");
+			objOutput.tip = Utility.XMLExtract (StrDataBlock, "tip");
+			objOutput.bal = Utility.XMLExtract (StrDataBlock, "bal");
 			// User Fields / Extended Attributes
 			List<string> StrKnownFields = new List<string>();
 			StrKnownFields.Add ("sessionid".ToUpper());
@@ -645,10 +648,10 @@ namespace TaldeTo
 			public string Serialize()
 			{
 				var builder = "";
-				builder +=Utility. required ("username", username);
-				builder +=Utility. and (Utility. defaulted ("password", password, ""));
-				builder +=Utility. and (Utility. required ("startdate", startdate));
-				builder +=Utility. and (Utility. required ("enddate", enddate));
+				builder +=Utility. required ("username", Utility.UrlEncode(username));
+				builder +=Utility. and (Utility. defaulted ("password", Utility.UrlEncode(password), ""));
+				builder +=Utility. and (Utility. required ("startdate", Utility.UrlEncode(startdate)));
+				builder +=Utility. and (Utility. required ("enddate", Utility.UrlEncode(enddate)));
 				builder +=Utility. and (Utility. required ("searchxml",(Utility. xml("search", Utility. xml ("clientid", clientid.ToString(), true) + Utility. xml ("siteid", siteid.ToString(), true) + Utility. xml ("sessionid", sessionid.ToString(), true) + Utility. xml ("amount", amount, true) + Utility. xml ("approvedamt", approvedamt, true) + Utility. xml ("transtype", transtype, true) + Utility. xml ("cardpart", cardpart, true) + Utility. xml ("approved", approved, true) + Utility. xml ("gateid", gateid.ToString(), true) + Utility. xml ("completed", completed.ToString(), true) + Utility. xml ("cancelled", cancelled.ToString(), true) + Utility. xml ("reverseorder", "1", true), false))));
 				return Utility.parameters (builder);
 			}

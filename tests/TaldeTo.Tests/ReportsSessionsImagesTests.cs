@@ -2,11 +2,14 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Web;
 using Xunit;
 
 namespace TaldeTo.Tests {
   public class ReportsSessionsImagesTests {
     const string User = StandIn.User, Password = StandIn.Password;
+    // a password with characters that a form body reserves
+    const string FormPassword = "p&ss=1+2";
     static readonly string Today = DateTime.Today.ToString("MM/dd/yy");
 
     [Fact]
@@ -30,6 +33,8 @@ namespace TaldeTo.Tests {
         Assert.Equal("1", found.recordcount);
         Assert.Equal("O'Neil & Sons", Assert.Single(found.transactions).lastname);
         Assert.Equal(gateid, found.transactions[0].gateid);
+        search.password = FormPassword;
+        Assert.Equal(FormPassword, HttpUtility.ParseQueryString(reports.SearchTransactions(search).senddata)["password"]);
 
         Reports.GetTransactionDetailsReply details = reports.GetTransactionDetails(new Reports.GetTransactionDetailsRequest(User, Password, gateid));
         Assert.Equal("VISA", details.transaction.cardtype);
@@ -94,6 +99,8 @@ namespace TaldeTo.Tests {
         create.transtype = "SALE";
         create.amount = "15.00";
         create.userfields["customer_ref"] = "C-42";
+        create.userfields["tip"] = "2.00";
+        create.userfields["bal"] = "10.00";
         Sessions.CreateSessionReply created = sessions.CreateSession(create);
         string id = created.sessionid;
         Assert.Equal("SUCCESS", created.response);
@@ -104,6 +111,8 @@ namespace TaldeTo.Tests {
         Assert.Equal(id, check.sessionid);
         Assert.Equal("No", check.completed);
         Assert.Equal("C-42", check.userfields["customer_ref"]);
+        Assert.Equal("2.00", check.tip);
+        Assert.Equal("10.00", check.bal);
         Assert.Equal("15.00", sessions.GetSessionFields(new Sessions.GetSessionFieldsRequest { username = User, password = Password, sessionid = id }).fields["amount"]);
 
         Sessions.SendSessionRequest send = new Sessions.SendSessionRequest { username = User, password = Password, sessionid = id, email = "payer@example.test", send_email = "Yes" };
@@ -120,6 +129,9 @@ namespace TaldeTo.Tests {
         Sessions.Session listed = Assert.Single(sessions.SearchSessions(search).sessions);
         Assert.Equal(spawned.sessionid, listed.sessionid);
         Assert.Equal("Main Street", listed.sitename);
+        search.password = FormPassword;
+        Assert.Equal(FormPassword, HttpUtility.ParseQueryString(sessions.SearchSessions(search).senddata)["password"]);
+        search.password = Password;
 
         Sessions.CancelSessionRequest cancel = new Sessions.CancelSessionRequest { username = User, password = Password, sessionid = id };
         Assert.Equal("SUCCESS", sessions.CancelSession(cancel).response);
@@ -183,7 +195,9 @@ namespace TaldeTo.Tests {
 
         string data = Convert.ToBase64String(new byte[] { 0xFB, 0xFF, 0xBE, 0x01 });
         Assert.Contains("+", data);
-        Assert.Equal("SUCCESS", images.UploadReceipt(new Images.UploadReceiptRequest(User, Password, 1, gateid, "JPG", data)).response);
+        Images.UploadReceiptReply upload = images.UploadReceipt(new Images.UploadReceiptRequest(User, FormPassword, 1, gateid, "JPG", data));
+        Assert.Equal("SUCCESS", upload.response);
+        Assert.Equal(FormPassword, HttpUtility.ParseQueryString(upload.senddata)["password"]);
         Assert.Equal(data, images.DownloadReceipt(new Images.DownloadReceiptRequest(User, Password, gateid)).imagedata);
         Assert.Equal("ERROR", images.DownloadCheck(new Images.DownloadCheckRequest(User, Password, gateid)).response);
 

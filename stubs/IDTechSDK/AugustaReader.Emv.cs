@@ -1,9 +1,10 @@
 // Stand-in for ID TECH's SDK (IDTechSDK): the simulated Augusta KB's EMV part (see the top of AugustaReader.cs for
 // how commands arrive). It keeps the EMV terminal's state, empty at power-up: terminal data (the terminal ID is its
 // tag 9F1C), AIDs with their TLV data, CAPKs (by RID and index), CRL entries (RID, index, serial: 9 bytes) and the
-// transaction, and answers 007's commands 72 46 .. and 72 49 .. from it (72 53 01 28, the major configuration, is
-// AugustaReader.Modules.cs's configuration family). Lengths in commands and replies: low byte first. What is not held answers NAK ERROR_NOT_FOUND; a transaction command without
-// a transaction NAK ERROR_NO_TRANSACTION.
+// transaction, and answers 007's commands 72 46 .. and 72 49 .. from it (72 53 01 28 / 72 52 02 28, the major
+// configuration, is AugustaReader.Modules.cs's configuration family). Lengths in commands and replies: low byte first.
+// What is not held answers NAK ERROR_NOT_FOUND; a transaction command (cancel among them) without a transaction NAK
+// ERROR_NO_TRANSACTION. 72 46 07 02 clears the transaction log (the last transaction's tags).
 // Data the reader sends by itself (Send, handed by the host to IDT_Device.processReceivedData; held while the host
 // has paused listening, until it resumes; Common.Tlv.cs reads the frames):
 //   a swipe (Swipe(card tracks in ASCII, "%..?;..?;..?")) as MSR data: in plaintext 01 00 00 <tracks 1 and 2> when the
@@ -73,8 +74,8 @@ namespace IDTechSDK
         {
             if (cmd[0] != 0x72 || cmd.Length < 3)
                 return null;
-            if (cmd[1] == 0x49)  // the host's answer to an EMV callback
-                return TransactionStarted ? Ack() : Nak(ERROR_NO_TRANSACTION);
+            if (cmd[1] == 0x49)  // the host's answer to an EMV callback; a cardholder verification result has no reply
+                return !TransactionStarted ? Nak(ERROR_NO_TRANSACTION) : cmd[2] == 0x04 ? new byte[0] : Ack();
             if (cmd[1] != 0x46)
                 return null;
             int op = cmd.Length > 3 ? cmd[3] : 0;
@@ -94,11 +95,18 @@ namespace IDTechSDK
                 case 0x05:
                     return answerTransaction(op, cmd);
                 case 0x06:  // cancel
-                    if (TransactionStarted)
-                        Send(new byte[] { STX, (byte)'N', (byte)EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_CANCEL_TRANSACTION, ETX });
+                    if (!TransactionStarted)
+                        return Nak(ERROR_NO_TRANSACTION);
+                    Send(new byte[] { STX, (byte)'N', (byte)EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_CANCEL_TRANSACTION, ETX });
                     TransactionStarted = false;
                     return Ack();
-                case 0x07:  // transaction result: the asked tags the transaction has
+                case 0x07:  // transaction result: the asked tags the transaction has; 07 02 clears the transaction log
+                    if (op == 0x02)
+                    {
+                        if (!TransactionStarted)
+                            TransactionTags = null;
+                        return Ack();
+                    }
                     if (TransactionTags == null)
                         return Nak(ERROR_NO_TRANSACTION);
                     Dictionary<string, string> found = new Dictionary<string, string>();
@@ -150,9 +158,24 @@ namespace IDTechSDK
             return Ack();
         }
 
-        // 02 03 tag-count TLVs (set), 02 01 retrieve, 02 02 remove
+        // 02 03 tag-count TLVs (set), 02 01 retrieve, 02 02 remove; one tag: 02 04 tag (read: ACK, the command, the
+        // value's length, the value), 02 05 tag length value (write)
         static byte[] answerTerminalData(int op, byte[] cmd)
         {
+            if ((op == 0x04 || op == 0x05) && cmd.Length > 5)
+            {
+                int end = Common.tagEnd(cmd, 4);
+                string tag = Common.getHexStringFromBytes(Common.subBytes(cmd, 4, end - 4));
+                Dictionary<string, string> tags = Common.processTLVUnencrypted(TerminalData);
+                string value;
+                if (op == 0x04)
+                    return tags.TryGetValue(tag, out value) ? Common.combineByteArrays(Ack(cmd), withLength(Common.getByteArray(value))) : Nak(ERROR_NOT_FOUND);
+                if (cmd.Length != end + 2 + length(cmd, end))
+                    return Nak(ERROR_BAD_LENGTH);
+                tags[tag] = Common.getHexStringFromBytes(Common.subBytes(cmd, end + 2, cmd.Length));
+                TerminalData = Common.encodeTagsNoSort(tags);
+                return Ack();
+            }
             if (op == 0x03)
             {
                 byte[] tlv = Common.subBytes(cmd, 6, cmd.Length);

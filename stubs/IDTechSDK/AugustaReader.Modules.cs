@@ -4,12 +4,15 @@
 //                              number 0x4E = { length, ASCII... } and the MSR settings among them, are AugustaReader.cs's)
 //   78 46 02 / 20 / 03 <ascii> serial number, model number, serial number written
 //   78|72 53 01 <id> <len> <v> a configuration value written: ACK (LED/beeper controller, encryption, key type/format,
-//                              ICC notification and function); 78|72 52 01 <id>: ACK 01 id <len hi> <len lo> value...
+//                              ICC notification, function and reading mode); 78|72 52 01 <id>: ACK 01 id <len hi>
+//                              <len lo> value...; 72 52 02 <id>: ACK, the command, <len hi> <len lo> value...
 //   50 01 30 / 50 01 32        MSR armed for a swipe / cancelled: a swipe disarms it (the reader sends the swipe to
 //                              the host in its own formats: AugustaReader.Emv.cs)
+//   50 01 31 / 50 01 33        the last swipe's card data in the enhanced MSR format (NAK ERROR_NOT_FOUND when none)
+//                              / that card data cleared
 //   46 4D 01 / 46 4D 03 <len hi> <len lo> <list> [MAC length]   white list read ({ len lo, len hi, list... }) / written
 //   72 46 6E / 4D / 24         ICC power on (ACK + ATR) / off / reader status (bit 0 card in, bit 1 powered,
-//                              bit 2 ICC_READER_STATUS.CARD_IN_EMV_MODE)
+//                              bit 2 ICC_READER_STATUS.CARD_IN_EMV_MODE), then the ATR while powered
 //   72 46 41|63 <APDU>         APDU to the powered card: ACK + response + SW1 SW2;  72 46 62: ACK + the APDU KSN (10 bytes)
 // Test hooks: CardInserted (a chip card seated, true at power-up), MsrArmed, ModelNumber, WhiteList.
 using System;
@@ -56,6 +59,7 @@ namespace IDTechSDK
             config[0x7208] = new byte[] { 0x30 };        // ICC expiry date option
             config[0x7210] = new byte[] { 0x01 };        // ICC notification on
             config[0x7211] = new byte[] { 0x31 };        // ICC on, without notification
+            config[0x7212] = new byte[] { 0x30 };        // ICC reading mode 0
             CardInserted = true;
             IccPowered = false;
             MsrArmed = false;
@@ -83,9 +87,16 @@ namespace IDTechSDK
                 MsrArmed = cmd[2] == 0x30;
                 return Ack();
             }
+            if (cmd[0] == 0x50 && cmd.Length == 3 && cmd[1] == 0x01 && cmd[2] == 0x31)
+                return swiped == null ? Nak(ERROR_NOT_FOUND) : encryptedSwipe(splitTracks(Encoding.ASCII.GetString(swiped)));
+            if (cmd[0] == 0x50 && cmd.Length == 3 && cmd[1] == 0x01 && cmd[2] == 0x33)
+            {
+                swiped = null;
+                return Ack();
+            }
             if (cmd[0] == 0x46 && cmd[1] == 0x4D && cmd.Length >= 3)
                 return answerWhiteList(cmd);
-            if ((cmd[0] == 0x72 || cmd[0] == 0x78) && cmd.Length >= 4 && cmd[2] == 0x01 && (cmd[1] == READ_SETTING || cmd[1] == WRITE_SETTING))
+            if ((cmd[0] == 0x72 || cmd[0] == 0x78) && cmd.Length >= 4 && (cmd[2] == 0x01 || cmd[2] == 0x02 && cmd[1] == READ_SETTING) && (cmd[1] == READ_SETTING || cmd[1] == WRITE_SETTING))
                 return answerConfig(cmd);
             if (cmd[0] == 0x78 && cmd[1] == 0x46 && cmd.Length >= 3)
                 return answerIdentity(cmd);
@@ -119,7 +130,8 @@ namespace IDTechSDK
             byte[] value;
             if (cmd.Length != 4 || !config.TryGetValue(key, out value))
                 return Nak(cmd.Length != 4 ? ERROR_BAD_LENGTH : ERROR_UNKNOWN_COMMAND);
-            return Ack(Common.combineByteArrays(new byte[] { 0x01, cmd[3], (byte)(value.Length >> 8), (byte)value.Length }, value));
+            byte[] head = cmd[2] == 0x02 ? cmd : new byte[] { 0x01, cmd[3] };
+            return Ack(Common.combineByteArrays(head, Common.combineByteArrays(new byte[] { (byte)(value.Length >> 8), (byte)value.Length }, value)));
         }
 
         // 002's model and serial number
@@ -153,8 +165,8 @@ namespace IDTechSDK
                 case 0x4D:  // power off
                     IccPowered = false;
                     return Ack();
-                case 0x24:  // reader status
-                    return Ack(new byte[] { (byte)((CardInserted ? 0x05 : 0) | (CardInserted && IccPowered ? 0x02 : 0)) });
+                case 0x24:  // reader status, then the ATR while powered
+                    return Ack(Common.combineByteArrays(new byte[] { (byte)((CardInserted ? 0x05 : 0) | (CardInserted && IccPowered ? 0x02 : 0)) }, CardInserted && IccPowered ? Atr : null));
                 case 0x41:  // APDU
                 case 0x63:  // encrypted APDU
                     if (!CardInserted || !IccPowered)

@@ -167,7 +167,11 @@ namespace Augusta_KB_msr
 
             if (!bIsUSBKeyboardMode)
             {
-                sendBuffer = IDTechSDK.Common.getByteArray("53230130"); // USB kb mode 
+                sendBuffer = IDTechSDK.Common.getByteArray("53230130"); // USB HID mode
+            }
+            else
+            {
+                sendBuffer = IDTechSDK.Common.getByteArray("53230131"); // USB kb mode
             }
 
             withResponse = true;
@@ -718,6 +722,8 @@ namespace Augusta_KB_msr
             var sendBuffer = new byte[1];
             var withResponse = true;
 
+            sendBuffer = IDTechSDK.Common.getByteArray("500131");
+
             if (sendBuffer.Length < 2) return IDTechSDK.RETURN_CODE.MP_ERROR_INVALID_COMMAND_BYTE;
 
             var returnCode = IDTechSDK.IDTechComm.sendCommand(sendBuffer, ref rStatus, withResponse);
@@ -758,6 +764,8 @@ namespace Augusta_KB_msr
             byte[] rStatus = new byte[1];
             var sendBuffer = new byte[1];
             var withResponse = true;
+
+            sendBuffer = IDTechSDK.Common.getByteArray("500133");
 
             if (sendBuffer.Length < 2) return IDTechSDK.RETURN_CODE.MP_ERROR_INVALID_COMMAND_BYTE;
 

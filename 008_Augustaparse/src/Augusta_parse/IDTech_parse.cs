@@ -714,7 +714,7 @@ namespace Augusta_parse
                             parserPlaintextNGAMSRFormat(cTrans, resData);
                         }
                         cTrans.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CHIP_FALLBACK;
-                        if (resData[5] == 0x11)
+                        if (temp2 == 1)
                         {
                             cTrans.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CHIP_RETAP;
                         }
@@ -941,7 +941,7 @@ namespace Augusta_parse
                         IDT_Device.resetSDKStatus();
                         return;
                     }
-                    if (resData[11] == 0x31 || resData[11] == 0x32 || resData[11] == 0x34 || resData[11] == 0x35 || resData[11] == 0x36)
+                    if (resData[11] == 0x31 || resData[11] == 0x32 || resData[11] == 0x33 || resData[11] == 0x34 || resData[11] == 0x35 || resData[11] == 0x36)
                     {
                         switch (resData[11])
                         {
@@ -1299,7 +1299,7 @@ namespace Augusta_parse
                             if (resData[4] > 0x00)
                             {
                                 cTrans.emv_hasAdvise = (resData[4] & 0x01) == 0x01;
-                                cTrans.emv_hasReversal = (resData[5] & 0x02) == 0x02;
+                                cTrans.emv_hasReversal = (resData[4] & 0x02) == 0x02;
                             }
                         }
                         else
@@ -1325,6 +1325,7 @@ namespace Augusta_parse
                         }
                         IDT_Device.sendCallback(DeviceState.IDT_Device_StartTransaction, null, cTrans, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                         IDT_Device.resetSDKStatus();
+                        return;
                     }
                     else if (eRes == EMV_RESULT_CODE.EMV_RESULT_CHIP_REQUIRE_AUTHENTICATION && IDT_Device._autoAuthenticate)
                     {

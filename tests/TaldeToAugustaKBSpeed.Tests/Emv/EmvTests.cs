@@ -59,8 +59,8 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             return found;
         }
 
-        // J16: terminal data and an AID set are what is retrieved, then removed; a transaction started (its key check
-        // agrees with 006's: the data key is out), then cancelled.
+        // J16: terminal data, its terminal ID and an AID set are what is retrieved, then removed; the major configuration
+        // set and got; a transaction started (its key check agrees with 006's: the data key is out), then cancelled.
         [Fact]
         public void Emv_TerminalDataAndAid_SetRetrievedRemoved_TransactionStartedAndCancelled()
         {
@@ -68,6 +68,14 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             Assert.Equal(Success, EmvModule.emv_setTerminalData(Terminal));
             Assert.Equal(Success, EmvModule.emv_retrieveTerminalData(ref tlv));
             Assert.Equal(Terminal, tlv);
+            string id = null;
+            Assert.Equal(Success, EmvModule.emv_setTerminalID("TERM0002"));
+            Assert.Equal(Success, EmvModule.emv_getTerminalID(ref id));
+            Assert.Equal("TERM0002", id);
+            int configuration = 0;
+            Assert.Equal(Success, EmvModule.emv_setTerminalMajorConfiguration(5));
+            Assert.Equal(Success, EmvModule.emv_getTerminalMajorConfiguration(ref configuration));
+            Assert.Equal(5, configuration);
 
             byte[][] aids = null;
             Assert.Equal(Success, EmvModule.emv_setApplicationData(Aid, AidTlv));
@@ -133,14 +141,17 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             Assert.Null(unknown.msr_track1);
         }
 
-        // J16: a transaction authenticated, answered to a callback and completed with the host's answer, which the
-        // reader's final result gives, and a swipe after it reaches the callback; a card swiped during another ends it
-        // with its tracks and tags, which the transaction result then gives.
+        // J16: a transaction authenticated, its cardholder verification result sent, answered to a callback and completed
+        // with the host's answer, which the reader's final result gives, and a swipe after it reaches the callback; a card
+        // swiped during another ends it with its tracks and tags, which the transaction result then gives until the
+        // transaction log is cleared.
         [Fact]
         public void Transaction_CompletedByTheHost_OrEndedByASwipe()
         {
             Assert.Equal(Success, EmvModule.emv_startTransaction(2.5, 0, 2, 0, 30, Common.getByteArray("9F3303E0F8C8"), false));
             Assert.Equal(Success, EmvModule.emv_authenticateTransaction(null));
+            Assert.Equal(Success, EmvModule.emv_continueTransactionForCV(0, null));
+            Assert.True(IDT_Device.emvEvent);
             Assert.Equal(Success, EmvModule.emv_callbackResponseMSR(Common.getByteArray("3B34")));
             Assert.Equal(Success, EmvModule.emv_completeTransaction(false, Common.getByteArray("3030"), null, null, null));
             Assert.False(AugustaReader.TransactionStarted);
@@ -163,6 +174,38 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             Dictionary<string, string> read = Common.processTLVUnencrypted(tags.emv_unencryptedTags);
             Assert.Equal(new[] { "9F02", "5A", "9F03" }, read.Keys);
             Assert.Equal("4111111111111111", read["5A"]);
+            Assert.Equal(Success, EmvModule.emv_clearTransactionLog());
+            Assert.Equal((RETURN_CODE)AugustaReader.ERROR_NO_TRANSACTION, EmvModule.emv_retrieveTransactionResult(Common.getByteArray("9F02"), ref tags));
+        }
+
+        // J17: other readers' results: a UniPay III fallback reply marking a retap, a fallback result reported once, a
+        // result whose reversal flag is in its high byte; an ORIGA online approval with issuer advice.
+        [Fact]
+        public void Parse_OtherReadersResults()
+        {
+            IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN);
+            byte[] track = System.Text.Encoding.ASCII.GetBytes(";411111******1111=2512?");
+            byte[] card = Common.combineByteArrays(new byte[] { 0x80, 0x02, 0x00, (byte)track.Length, 0x00, 0x02, 0x00 }, track);
+            IDT_Device.processReceivedData(IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII,
+                Common.combineByteArrays(Common.combineByteArrays(Common.getByteArray("0200000000110601"), card), new byte[3]));
+            IDTTransactionData retap = calls.Last(c => c.State == DeviceState.IDT_Device_StartTransaction).Data;
+            Assert.Equal(EMV_RESULT_CODE.EMV_RESULT_CHIP_RETAP, retap.emv_resultCode);
+            Assert.Equal(";411111******1111=2512?", retap.msr_track2);
+
+            calls.Clear();
+            IDT_Device.processReceivedData(IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII, Common.getByteArray("02000000000A01" + "9F0206000000000100000000"));
+            Assert.Equal(EMV_RESULT_CODE.EMV_RESULT_CHIP_FALLBACK, calls.Single(c => c.State == DeviceState.IDT_Device_StartTransaction).Data.emv_resultCode);
+            IDT_Device.processReceivedData(IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII, Common.getByteArray("02000000020101" + "9F0206000000000100000000"));
+            IDTTransactionData reversal = calls.Last().Data;
+            Assert.True(reversal.emv_hasReversal);
+            Assert.False(reversal.emv_hasAdvise);
+
+            IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_ORIGA, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN);
+            IDT_Device.processReceivedData(IDT_DEVICE_Types.IDT_DEVICE_ORIGA,
+                Common.combineByteArrays(System.Text.Encoding.ASCII.GetBytes("ViVOtech2\0"), Common.getByteArray("023300099F02060000000001000000")));
+            IDTTransactionData advice = calls.Last().Data;
+            Assert.Equal(EMV_RESULT_CODE.EMV_RESULT_ONL_APPROVED_BYISSUER_ONL_ISSUER_ADVICE, advice.emv_resultCode);
+            Assert.True(advice.emv_hasAdvise);
         }
 
         // J16: CAPKs and CRL entries set are what is listed and retrieved, then removed.
@@ -191,8 +234,8 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             Assert.Empty(got);
         }
 
-        // The checks the functions rest on: inputs they reject, functions that build no command, a transaction command
-        // the reader refuses (NAK mapped to RETURN_CODE, reported to the callback), a closed reader.
+        // The checks the functions rest on: inputs they reject, a transaction command the reader refuses (NAK mapped to
+        // RETURN_CODE, reported to the callback; a refused cancel listens again), a closed reader.
         [Fact]
         public void RejectedInputsAndRefusals_MapToReturnCodes()
         {
@@ -202,11 +245,14 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             byte[] key = null;
             Assert.Equal(RETURN_CODE.LIB_PARAM_INVALID, EmvModule.emv_retrieveCAPK(new byte[5], ref key));
             string id = null;
-            Assert.Equal(RETURN_CODE.FAILED, EmvModule.emv_getTerminalID(ref id));
-            Assert.Equal(RETURN_CODE.FAILED, EmvModule.emv_setTerminalID("TERM0001"));
+            Assert.Equal(RETURN_CODE.LIB_PARAM_INVALID, EmvModule.emv_setTerminalID("TERM01"));
+            Assert.Equal((RETURN_CODE)AugustaReader.ERROR_NOT_FOUND, EmvModule.emv_getTerminalID(ref id));
 
             Assert.Equal((RETURN_CODE)AugustaReader.ERROR_NO_TRANSACTION, EmvModule.emv_authenticateTransaction(null));
             Assert.Contains(calls, c => c.State == DeviceState.EMVError && c.Rt == (RETURN_CODE)AugustaReader.ERROR_NO_TRANSACTION);
+            Assert.Equal((RETURN_CODE)AugustaReader.ERROR_NO_TRANSACTION, EmvModule.emv_cancelTransaction());
+            Swipe(Track1 + Track2);
+            Assert.Equal(EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_MSR, calls.Last().Data.Event);
 
             AugustaReader.Unplug();
             Assert.Equal(RETURN_CODE.DEVICE_NOT_OPEN_ERROR, EmvModule.emv_retrieveTerminalData(ref key));

@@ -54,7 +54,8 @@ namespace TaldeToAugustaKBSpeed.Tests.Modules
             Assert.Equal(RETURN_CODE.PARSING_RESPONSE_ERROR, KbConfig.config_getSerialNumber(ref serial));
         }
 
-        // J13: a swipe started arms the reader in buffered mode, cancelled disarms it; settings set and got; the white list.
+        // J13: a swipe started arms the reader in buffered mode, cancelled disarms it; settings set and got; the white list;
+        // the MSR data of a swipe read from the reader, then cleared; the switch to USB keyboard mode.
         [Fact]
         public void Msr_SwipeAndSettings()
         {
@@ -92,10 +93,19 @@ namespace TaldeToAugustaKBSpeed.Tests.Modules
             Assert.False(AugustaReader.MsrArmed);
             Assert.Equal(";411111******1111=2512101?", swiped.msr_track2);
             Assert.Equal(swiped.msr_track2.Length, swiped.msr_track2Length);
+
+            IDTTransactionData read = null;
+            Assert.Equal(Success, Msr.msr_getMSRData(ref read));
+            Assert.Equal(swiped.msr_track2, read.msr_track2);
+            Assert.Equal(Success, Msr.msr_clearMSRData());
+            Assert.Equal((RETURN_CODE)AugustaReader.ERROR_NOT_FOUND, Msr.msr_getMSRData(ref read));
+
+            Assert.Equal(Success, Msr.msr_switchUSBInterfaceMode(true));
+            Assert.Equal(new byte[] { 0x31 }, AugustaReader.GetSetting(0x23));
         }
 
-        // J14: power on gives the card's ATR; an APDU exchange answers with SW1 SW2 and counts in the KSN; an empty APDU
-        // is rejected before it is sent; power off.
+        // J14: power on gives the card's ATR, which the ICC status gives too; an APDU exchange answers with SW1 SW2 and
+        // counts in the KSN; an empty APDU is rejected before it is sent; the reading mode set and got; power off.
         [Fact]
         public void Icc_PowerOnApduAndKsn()
         {
@@ -106,6 +116,10 @@ namespace TaldeToAugustaKBSpeed.Tests.Modules
             byte status = 0;
             Assert.Equal(Success, Icc.icc_getICCReaderStatus(ref status));
             Assert.Equal(0x02, status & 0x02);
+            byte[] iccStatus = null;
+            Assert.Equal(Success, Icc.icc_getICCStatus(ref iccStatus, ref atr));
+            Assert.Equal(new byte[] { status }, iccStatus);
+            Assert.Equal(AugustaReader.Atr, atr);
 
             Assert.Equal(Success, Icc.icc_exchangeAPDU("0084000008", ref answer));
             Assert.Equal(1 + 8 + 2, answer.Length);
@@ -118,6 +132,10 @@ namespace TaldeToAugustaKBSpeed.Tests.Modules
             Assert.Equal(Success, Icc.icc_setKeyTypeForICCDUKPT(1));
             Assert.Equal(Success, Icc.icc_getKeyTypeForICCDUKPT(ref type));
             Assert.Equal(1, type);
+            string mode = null;
+            Assert.Equal(Success, Icc.icc_setReadingCharacteristics(1));
+            Assert.Equal(Success, Icc.icc_getReadingCharacteristics(ref mode));
+            Assert.Equal("1", mode);
             Assert.Equal(Success, Icc.icc_powerOffICC());
             Assert.Equal(Success, Icc.icc_getICCReaderStatus(ref status));
             Assert.Equal(0, status & 0x02);

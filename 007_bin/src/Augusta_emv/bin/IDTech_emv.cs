@@ -26,6 +26,7 @@ namespace Augusta_emv
         {
             byte[] OUT_data = new byte[1];
             byte[] packet = new byte[1];
+            packet = Common.getByteArray("724602049F1C");
             if (packet.Length < 2)
                 return RETURN_CODE.FAILED;
             RETURN_CODE rt = IDTechComm.sendCommand(packet, ref OUT_data, true);
@@ -387,6 +388,7 @@ namespace Augusta_emv
             if (terminalID.Length != 8) return RETURN_CODE.LIB_PARAM_INVALID;
             byte[] OUT_data = new byte[1];
             byte[] packet = new byte[1];
+            packet = Common.getByteArray("724602059F1C0800" + Common.stringToHexString(terminalID));
             if (packet.Length < 2)
                 return RETURN_CODE.FAILED;
             RETURN_CODE rt = IDTechComm.sendCommand(packet, ref OUT_data, true);
@@ -408,6 +410,7 @@ namespace Augusta_emv
         {
             byte[] OUT_data = new byte[1];
             byte[] packet = new byte[1];
+            packet = Common.getByteArray("72520228");
             if (packet.Length < 2)
                 return RETURN_CODE.FAILED;
             RETURN_CODE rt = IDTechComm.sendCommand(packet, ref OUT_data, true);
@@ -453,6 +456,7 @@ namespace Augusta_emv
         {
             byte[] OUT_data = new byte[1];
             byte[] packet = new byte[1];
+            packet = Common.getByteArray("72460702");
             if (packet.Length < 2)
                 return RETURN_CODE.FAILED;
             RETURN_CODE rt = IDTechComm.sendCommand(packet, ref OUT_data, true);
@@ -712,6 +716,7 @@ namespace Augusta_emv
             }
             if (OUT_data[0] != (byte)DEVICE_RESPONSE_Codes.ACK)
             {
+                Profile.resumeListen();
                 if (OUT_data.Length == 3 || OUT_data.Length == 6 || OUT_data.Length == 7)
                 {
                     if (OUT_data[0] == (byte)DEVICE_RESPONSE_Codes.NAK)
@@ -720,7 +725,6 @@ namespace Augusta_emv
                 if (OUT_data.Length == 2 && OUT_data[0] == (byte)DEVICE_RESPONSE_Codes.NAK)
                     return (RETURN_CODE)((ushort)RETURN_CODE.EMV_CONTACT_ERROR + OUT_data[1]);
 
-                Profile.resumeListen();
                 Common.pause(200);
                 return RETURN_CODE.DEVICE_UNKOWN_FAILURE;
             }
@@ -770,6 +774,7 @@ namespace Augusta_emv
                                                 pinblock[3], pinblock[4], pinblock[5], pinblock[6], pinblock[7] };
             }
             byte[] packet = new byte[1];
+            packet = Common.getByteArray("72490406" + pkt.Length.ToString("X2") + "00" + Common.getHexStringFromBytes(pkt));
             if (packet.Length < 2)
                 return RETURN_CODE.FAILED;
 

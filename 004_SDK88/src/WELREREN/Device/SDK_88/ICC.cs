@@ -41,6 +41,7 @@ namespace Augusta_icc
         {
             byte[] data = new byte[1];
             byte[] cmd = new byte[1];
+            cmd = Common.getByteArray("72520112");
             {
                 if (cmd.Length < 2)
                     return RETURN_CODE.RETURN_CODE_DLL_INVALID_INPUT;
@@ -71,6 +72,7 @@ namespace Augusta_icc
             if (mode < 0 || mode > 2) return RETURN_CODE.RETURN_CODE_DLL_PARAMETER_ERR;
             byte[] data = new byte[1];
             byte[] cmd = new byte[1];
+            cmd = Common.getByteArray("72530112013" + mode);
             {
                 if (cmd.Length < 2)
                     return RETURN_CODE.RETURN_CODE_DLL_INVALID_INPUT;
@@ -134,6 +136,7 @@ namespace Augusta_icc
         {
             byte[] data = new byte[1];
             byte[] cmd = new byte[1];
+            cmd = Common.getByteArray("724624");
             {
                 if (cmd.Length < 2)
                     return RETURN_CODE.RETURN_CODE_DLL_INVALID_INPUT;
@@ -154,6 +157,9 @@ namespace Augusta_icc
                     }
                     return RETURN_CODE.RETURN_CODE_DO_FAIL;
                 }
+                status = new byte[] { data[1] };
+                atr = new byte[data.Length - 2];
+                Buffer.BlockCopy(data, 2, atr, 0, atr.Length);
 
                 return rc;
             }

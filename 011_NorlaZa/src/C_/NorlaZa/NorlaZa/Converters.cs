@@ -74,9 +74,6 @@ namespace NorlaZa
             // Get dictionary in the request, if there is one
             foreach (var item in result.GetType().GetRuntimeProperties())
             {
-                // Get property value
-                var value = item.GetValue(result);
-
                 // If special dictionary like property, copy dictionary
                 if (item.PropertyType.Name.StartsWith("Dictionary"))
                 {
@@ -102,9 +99,6 @@ namespace NorlaZa
                     // If case-insensitive key names are the same
                     if (key == item.Name.ToLower())
                     {
-                        // Get property value
-                        var value = item.GetValue(result);
-
                         // Determine data type of the property
                         if (item.PropertyType.Name.ToLower() == "int32")
                         {

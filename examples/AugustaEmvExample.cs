@@ -1,4 +1,4 @@
-// The EMV and parse modules (007, 008) hosted as the SDK hosts them, on the IDTechSDK stand-in's simulated reader:
+// The EMV and parse modules (Augusta_emv, Augusta_parse) hosted as the SDK hosts them, on the IDTechSDK stand-in's simulated reader:
 // an EMV terminal setting written and read back, and a swipe the reader sends, parsed and printed through the
 // registered callback.
 using System;

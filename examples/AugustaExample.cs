@@ -17,7 +17,7 @@ namespace Example
             AugustaReader.PowerUp();
             Console.WriteLine("reader opened: " + Profile.discoverDevice());
 
-            // configuration and device (001, 006)
+            // configuration and device (Augusta_KB_config, Augusta_device)
             object[] args = Call("Augusta_KB_config.IDTech_config", "config_getModelNumber", "");
             Console.WriteLine("model number: " + args[0]);
             args = Call("Augusta_KB_config.IDTech_config", "config_getSerialNumber", "");
@@ -25,16 +25,16 @@ namespace Example
             args = Call("Augusta_device.IDTech_device", "device_getFirmwareVersion", "");
             Console.WriteLine("firmware version: " + args[0]);
 
-            // MSR (003): the expiration mask setting (0x50) written, then read back
+            // MSR (Augusta_KB_msr): the expiration mask setting (0x50) written, then read back
             Call("Augusta_KB_msr.IDTech_msr", "msr_setExpirationMask", false);
             args = Call("Augusta_KB_msr.IDTech_msr", "msr_getExpirationMask", (byte)0);
             Console.WriteLine("expiration mask setting: 0x" + ((byte)args[0]).ToString("X2"));
 
-            // ICC (004)
+            // ICC (Augusta_icc)
             args = Call("Augusta_icc.IDTech_icc", "icc_powerOnICC", new byte[0]);
             Console.WriteLine("ATR: " + Common.getHexStringFromBytes((byte[])args[0]));
 
-            // EMV (007) and the parser (008)
+            // EMV (Augusta_emv) and the parser (Augusta_parse)
             AugustaEmvExample.Run();
 
             Profile.closeAllDevices();

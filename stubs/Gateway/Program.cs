@@ -1,5 +1,5 @@
 // Stand-in for the TaldeTo payment gateway's web services (NOT the real gateway): a small HTTP server on
-// 127.0.0.1 that answers the endpoints the TaldeTo client library (009_Tools) posts to, in the forms that the
+// 127.0.0.1 that answers the endpoints the TaldeTo client library (TaldeTo) posts to, in the forms that the
 // library's own reply parsing reads. Replies are computed from the request and from what it holds in memory
 // (see GatewayServer.cs). Start: mono Gateway.exe <port>   (then give the library http://127.0.0.1:<port>)
 using System;

@@ -1,7 +1,7 @@
 // Stand-in for ID TECH's SDK (IDTechSDK): the simulated Augusta KB's EMV part (see the top of AugustaReader.cs for
 // how commands arrive). It keeps the EMV terminal's state, empty at power-up: terminal data (the terminal ID is its
 // tag 9F1C), AIDs with their TLV data, CAPKs (by RID and index), CRL entries (RID, index, serial: 9 bytes) and the
-// transaction, and answers 007's commands 72 46 .. and 72 49 .. from it (72 53 01 28 / 72 52 02 28, the major
+// transaction, and answers Augusta_emv's commands 72 46 .. and 72 49 .. from it (72 53 01 28 / 72 52 02 28, the major
 // configuration, is AugustaReader.Modules.cs's configuration family). Lengths in commands and replies: low byte first.
 // What is not held answers NAK ERROR_NOT_FOUND; a transaction command (cancel among them) without a transaction NAK
 // ERROR_NO_TRANSACTION. 72 46 07 02 clears the transaction log (the last transaction's tags).

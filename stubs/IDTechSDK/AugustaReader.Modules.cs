@@ -1,5 +1,5 @@
 // Stand-in for ID TECH's SDK (IDTechSDK): the simulated Augusta KB's answers to the configuration, MSR and ICC
-// commands of the modules 001-004 and 006 (see the top of AugustaReader.cs for how commands arrive), from its state:
+// commands of the config, MSR, ICC and device modules (see the top of AugustaReader.cs for how commands arrive), from its state:
 //   52 A2                      model number, the payload is the ASCII text (the 0x52/0x53 settings family, the serial
 //                              number 0x4E = { length, ASCII... } and the MSR settings among them, are AugustaReader.cs's)
 //   78 46 02 / 20 / 03 <ascii> serial number, model number, serial number written
@@ -134,7 +134,7 @@ namespace IDTechSDK
             return Ack(Common.combineByteArrays(head, Common.combineByteArrays(new byte[] { (byte)(value.Length >> 8), (byte)value.Length }, value)));
         }
 
-        // 002's model and serial number
+        // Augusta_config's model and serial number
         static byte[] answerIdentity(byte[] cmd)
         {
             byte[] serial = GetSetting(SERIAL_NUMBER) ?? new byte[1];

@@ -211,7 +211,7 @@ namespace IDTechSDK
             return null;
         }
 
-        // 006's device commands: 78 46 <sub> ..., 72 46 20 (ICC LED), 78 53 01 50 (date and time)
+        // Augusta_device's commands: 78 46 <sub> ..., 72 46 20 (ICC LED), 78 53 01 50 (date and time)
         static byte[] answerDevice(byte[] cmd)
         {
             if (cmd.Length >= 6 && cmd[0] == 0x72 && cmd[1] == 0x46 && cmd[2] == 0x20)

@@ -202,7 +202,7 @@ namespace IDTechSDK
 
     public enum KEY_TYPE
     {
-        CHECK = 3  // the data key's byte in the key status (006's device_getKeyStatus)
+        CHECK = 3  // the data key's byte in the key status (Augusta_device's device_getKeyStatus)
     }
 
     public enum KEY_STATUS

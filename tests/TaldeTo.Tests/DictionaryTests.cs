@@ -8,8 +8,8 @@ namespace TaldeTo.Tests {
     // ValidatedDictionary keeps its field definitions beside the entry assembly, which a test host's AppDomain
     // lacks: the scenario runs as the entry point of this (exe) test assembly in an AppDomain of its own.
     [Fact]
-    public void J10_ProcessTransactionDictionary_KeysFieldFileAndXml() {
-      AppDomain domain = AppDomain.CreateDomain("J10", null, AppDomain.CurrentDomain.SetupInformation);
+    public void ProcessTransactionDictionary_KeysFieldFileAndXml() {
+      AppDomain domain = AppDomain.CreateDomain("FieldDefinitions", null, AppDomain.CurrentDomain.SetupInformation);
       try {
         domain.ExecuteAssembly(typeof(DictionaryTests).Assembly.Location);
         Assert.Null(domain.GetData("failure"));

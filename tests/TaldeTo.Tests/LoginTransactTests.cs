@@ -4,7 +4,7 @@ using Xunit;
 namespace TaldeTo.Tests {
   public class LoginTransactTests {
     [Fact]
-    public void J5_Login_ReadsSettingsClientsAndSitesWithTheirBlocks() {
+    public void Login_ReadsSettingsClientsAndSitesWithTheirBlocks() {
       using (StandIn g = new StandIn()) {
         Login login = new Login(g.Parent);
         Login.GetUserSettingsReply settings = login.GetUserSettings(StandIn.User, StandIn.Password);
@@ -40,7 +40,7 @@ namespace TaldeTo.Tests {
     }
 
     [Fact]
-    public void J5_Login_RefusedOrUnreachableGivesTheErrorReply() {
+    public void Login_RefusedOrUnreachableGivesTheErrorReply() {
       using (StandIn g = new StandIn()) {
         Login.GetUserSettingsReply refused = new Login(g.Parent).GetUserSettings(StandIn.User, "");
         Assert.Equal("ERROR", refused.response);
@@ -55,7 +55,7 @@ namespace TaldeTo.Tests {
     }
 
     [Fact]
-    public void J6_Transact_SaleCompletionSurchargeAndCloseBatch() {
+    public void Transact_SaleCompletionSurchargeAndCloseBatch() {
       using (StandIn g = new StandIn()) {
         Transact transact = new Transact(g.Parent);
         Transact.ProcessTransactionRequest request = new Transact.ProcessTransactionRequest(StandIn.User, StandIn.Password);
@@ -106,7 +106,7 @@ namespace TaldeTo.Tests {
     }
 
     [Fact]
-    public void J6_Transact_CheckSaleReadsTheEccResponsesAdditionalFields() {
+    public void Transact_CheckSaleReadsTheEccResponsesAdditionalFields() {
       using (StandIn g = new StandIn()) {
         Transact.ProcessTransactionRequest request = new Transact.ProcessTransactionRequest(StandIn.User, StandIn.Password);
         request.routeno = "011000015";
@@ -127,7 +127,7 @@ namespace TaldeTo.Tests {
     }
 
     [Fact]
-    public void J6_Transact_RefusedUnreachableAndDeclined() {
+    public void Transact_RefusedUnreachableAndDeclined() {
       using (StandIn g = new StandIn()) {
         Transact.ProcessTransactionRequest nopassword = new Transact.ProcessTransactionRequest(StandIn.User, "");
         nopassword.cardnumber = "4111111111111111";

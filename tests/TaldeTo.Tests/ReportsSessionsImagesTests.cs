@@ -13,7 +13,7 @@ namespace TaldeTo.Tests {
     static readonly string Today = DateTime.Today.ToString("MM/dd/yy");
 
     [Fact]
-    public void J7_Reports_SaleInOpenBatchSearchAndDetailsThenInClosedBatchAndHistory() {
+    public void Reports_SaleInOpenBatchSearchAndDetailsThenInClosedBatchAndHistory() {
       using (StandIn g = new StandIn()) {
         Transact.ProcessTransactionReply sale = g.Sale("4111111111111111", "25.00", lastname: "O'Neil & Sons");
         Transact.ProcessTransactionReply auth = g.Sale("5454545454545454", "8.00", "AUTH");
@@ -87,7 +87,7 @@ namespace TaldeTo.Tests {
     }
 
     [Fact]
-    public void J8_Sessions_CreateCheckSendSearchSpawnCancelDestroy() {
+    public void Sessions_CreateCheckSendSearchSpawnCancelDestroy() {
       using (StandIn g = new StandIn()) {
         Sessions sessions = new Sessions(g.Parent);
         Sessions.CreateSessionRequest create = new Sessions.CreateSessionRequest();
@@ -153,7 +153,7 @@ namespace TaldeTo.Tests {
     }
 
     [Fact]
-    public void J9_Images_SignatureUploadDownloadImageAndReceipt() {
+    public void Images_SignatureUploadDownloadImageAndReceipt() {
       using (StandIn g = new StandIn()) {
         int gateid = int.Parse(g.Sale("4111111111111111", "25.00").gateid);
         Images images = new Images(g.Parent);

@@ -9,7 +9,7 @@ using Msr = Augusta_KB_msr.IDTech_msr;
 
 namespace TaldeToAugustaKBSpeed.Tests.Emv
 {
-    // The EMV module (007) and the parser (008) on the simulated reader, opened as the SDK host opens it; what the
+    // The EMV module (Augusta_emv) and the parser (Augusta_parse) on the simulated reader, opened as the SDK host opens it; what the
     // reader sends reaches the callback a caller registers.
     public class EmvTests : IDisposable
     {
@@ -59,8 +59,8 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             return found;
         }
 
-        // J16: terminal data, its terminal ID and an AID set are what is retrieved, then removed; the major configuration
-        // set and got; a transaction started (its key check agrees with 006's: the data key is out), then cancelled.
+        // Terminal data, its terminal ID and an AID set are what is retrieved, then removed; the major configuration
+        // set and got; a transaction started (its key check agrees with Augusta_device's: the data key is out), then cancelled.
         [Fact]
         public void Emv_TerminalDataAndAid_SetRetrievedRemoved_TransactionStartedAndCancelled()
         {
@@ -101,7 +101,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             Assert.Contains(calls, c => c.State == DeviceState.ExchangeTxnData);
         }
 
-        // J17: a swipe in the reader's plaintext and encrypted formats, a notification and an unknown frame reach the
+        // A swipe in the reader's plaintext and encrypted formats, a notification and an unknown frame reach the
         // callback as IDTTransactionData.
         [Fact]
         public void Parse_Swipes_Notification_UnknownFrame_ReachTheCallback()
@@ -141,7 +141,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             Assert.Null(unknown.msr_track1);
         }
 
-        // J16: a transaction authenticated, its cardholder verification result sent, answered to a callback and completed
+        // A transaction authenticated, its cardholder verification result sent, answered to a callback and completed
         // with the host's answer, which the reader's final result gives, and a swipe after it reaches the callback; a card
         // swiped during another ends it with its tracks and tags, which the transaction result then gives until the
         // transaction log is cleared.
@@ -178,7 +178,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             Assert.Equal((RETURN_CODE)AugustaReader.ERROR_NO_TRANSACTION, EmvModule.emv_retrieveTransactionResult(Common.getByteArray("9F02"), ref tags));
         }
 
-        // J17: other readers' results: a UniPay III fallback reply marking a retap, a fallback result reported once, a
+        // Other readers' results: a UniPay III fallback reply marking a retap, a fallback result reported once, a
         // result whose reversal flag is in its high byte; an ORIGA online approval with issuer advice.
         [Fact]
         public void Parse_OtherReadersResults()
@@ -208,7 +208,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Emv
             Assert.True(advice.emv_hasAdvise);
         }
 
-        // J16: CAPKs and CRL entries set are what is listed and retrieved, then removed.
+        // CAPKs and CRL entries set are what is listed and retrieved, then removed.
         [Fact]
         public void CapksAndCrls_ListedRetrievedRemoved()
         {

@@ -20,7 +20,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Modules
             Assert.True(Profile.discoverDevice());
         }
 
-        // J12: model and serial number; a serial written by 002 is what both modules read; settings written then read;
+        // Model and serial number; a serial written by Augusta_config is what both modules read; settings written then read;
         // a serial number reply whose lengths disagree is a parse error.
         [Fact]
         public void Config_NumbersAndSettings()
@@ -54,7 +54,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Modules
             Assert.Equal(RETURN_CODE.PARSING_RESPONSE_ERROR, KbConfig.config_getSerialNumber(ref serial));
         }
 
-        // J13: a swipe started arms the reader in buffered mode, cancelled disarms it; settings set and got; the white list;
+        // A swipe started arms the reader in buffered mode, cancelled disarms it; settings set and got; the white list;
         // the MSR data of a swipe read from the reader, then cleared; the switch to USB keyboard mode.
         [Fact]
         public void Msr_SwipeAndSettings()
@@ -104,7 +104,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Modules
             Assert.Equal(new byte[] { 0x31 }, AugustaReader.GetSetting(0x23));
         }
 
-        // J14: power on gives the card's ATR, which the ICC status gives too; an APDU exchange answers with SW1 SW2 and
+        // Power on gives the card's ATR, which the ICC status gives too; an APDU exchange answers with SW1 SW2 and
         // counts in the KSN; an empty APDU is rejected before it is sent; the reading mode set and got; power off.
         [Fact]
         public void Icc_PowerOnApduAndKsn()
@@ -141,7 +141,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Modules
             Assert.Equal(0, status & 0x02);
         }
 
-        // J15: the firmware version through the host's sharedController; a passthrough data command changes what the
+        // The firmware version through the host's sharedController; a passthrough data command changes what the
         // MSR module reads; a function that builds no command answers BYTE_ARRAY_EMPTY.
         [Fact]
         public void Device_FirmwarePassthroughAndUnsupported()

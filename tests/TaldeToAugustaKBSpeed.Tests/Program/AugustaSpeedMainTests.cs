@@ -18,7 +18,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Program
     {
         const byte Speed = 0x12;
 
-        // J1: the shown window reads the reader's stored speed and highlights that button.
+        // The shown window reads the reader's stored speed and highlights that button.
         [Fact]
         public void Start_HighlightsTheStoredSpeed()
         {
@@ -32,7 +32,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Program
             });
         }
 
-        // J1 with no reader: the connect fails, nothing is highlighted, and a read (Reload) says it cannot.
+        // With no reader: the connect fails, nothing is highlighted, and a read (Reload) says it cannot.
         [Fact]
         public void Start_WithoutReader_CannotRetrieveTheSpeed()
         {
@@ -47,7 +47,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Program
             });
         }
 
-        // J2: a speed button sets the reader's speed and highlights; a set the reader does not take says so.
+        // A speed button sets the reader's speed and highlights; a set the reader does not take says so.
         [Fact]
         public void SpeedButton_SetsTheReadersSpeed()
         {
@@ -67,7 +67,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Program
             });
         }
 
-        // J3: Reload shows a speed changed on the reader since the start.
+        // Reload shows a speed changed on the reader since the start.
         [Fact]
         public void Reload_ShowsTheSpeedChangedOnTheReader()
         {
@@ -81,7 +81,7 @@ namespace TaldeToAugustaKBSpeed.Tests.Program
             });
         }
 
-        // J4: the header drags the borderless window; Exit closes it, which disconnects the reader.
+        // The header drags the borderless window; Exit closes it, which disconnects the reader.
         [Fact]
         public void Header_DragsTheWindow_AndExitDisconnects()
         {

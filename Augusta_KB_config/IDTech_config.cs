@@ -15,9 +15,9 @@ namespace Augusta_KB_config
         public static string DLL_Version()
         {
             string productName, productVersion;
-            FileVersionInfo sever = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
-            productName = sever.ProductName;
-            productVersion = sever.FileVersion;
+            FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
+            productName = versionInfo.ProductName;
+            productVersion = versionInfo.FileVersion;
             return string.Format("{0}, Version {1}\r\n", productName, productVersion);
         }
 
@@ -30,16 +30,16 @@ namespace Augusta_KB_config
         {
             RETURN_CODE rt = RETURN_CODE.DEVICE_NOT_OPEN_ERROR;
             byte[] received = new byte[1];
-            byte[] parseReceived = new byte[1];
-            Boolean showMessages;
+            byte[] command = new byte[1];
+            Boolean checkResponse;
 
-            showMessages = true;
+            checkResponse = true;
 
-            parseReceived = Common.getByteArray("52A2");
-            if (parseReceived.Length < 2)
+            command = Common.getByteArray("52A2");
+            if (command.Length < 2)
                 return (RETURN_CODE.LENGTH_ERROR);
 
-            rt = IDTechComm.sendCommand(parseReceived, ref received, showMessages);
+            rt = IDTechComm.sendCommand(command, ref received, checkResponse);
 
             if (rt != RETURN_CODE.SUCCESS)
             {
@@ -50,7 +50,7 @@ namespace Augusta_KB_config
             {
                 mNumber = Encoding.ASCII.GetString(received);
             }
-            else if (received[0] == 6 && received.Length >= 2)
+            else if (received[0] == ACK && received.Length >= 2)
             {
             }
             else
@@ -69,17 +69,17 @@ namespace Augusta_KB_config
         {
             RETURN_CODE rt = RETURN_CODE.DEVICE_NOT_OPEN_ERROR;
             byte[] received = new byte[1];
-            byte[] parseReceived = new byte[1];
+            byte[] command = new byte[1];
 
-            Boolean showMessages;
+            Boolean checkResponse;
 
-            showMessages = true;
+            checkResponse = true;
 
-            parseReceived = Common.getByteArray("524E");
-            if (parseReceived.Length < 2)
+            command = Common.getByteArray("524E");
+            if (command.Length < 2)
                 return (RETURN_CODE.LENGTH_ERROR);
 
-            rt = IDTechComm.sendCommand(parseReceived, ref received, showMessages);
+            rt = IDTechComm.sendCommand(command, ref received, checkResponse);
 
             if (rt != RETURN_CODE.SUCCESS)
             {
@@ -120,12 +120,12 @@ namespace Augusta_KB_config
         {
             RETURN_CODE rt = RETURN_CODE.DEVICE_NOT_OPEN_ERROR;
             byte[] received = new byte[1];
-            byte[] parseReceived = new byte[1];
+            byte[] command = new byte[1];
 
-            if (parseReceived.Length < 2)
+            if (command.Length < 2)
                 return (RETURN_CODE.LENGTH_ERROR);
 
-            rt = IDTechComm.sendCommand(parseReceived, ref received, true);
+            rt = IDTechComm.sendCommand(command, ref received, true);
 
             if (rt != RETURN_CODE.SUCCESS)
             {
@@ -153,16 +153,16 @@ namespace Augusta_KB_config
         {
             RETURN_CODE rt = RETURN_CODE.DEVICE_NOT_OPEN_ERROR;
             byte[] received = new byte[1];
-            byte[] parseReceived = new byte[1];
-            Boolean showMessages;
+            byte[] command = new byte[1];
+            Boolean checkResponse;
 
-            showMessages = true;
+            checkResponse = true;
 
-            if (parseReceived.Length < 2)
+            if (command.Length < 2)
                 return (RETURN_CODE.LENGTH_ERROR);
 
 
-            rt = IDTechComm.sendCommand(parseReceived, ref received, showMessages);
+            rt = IDTechComm.sendCommand(command, ref received, checkResponse);
 
             if (rt != RETURN_CODE.SUCCESS)
             {
@@ -192,16 +192,16 @@ namespace Augusta_KB_config
         {
             RETURN_CODE rt = RETURN_CODE.DEVICE_NOT_OPEN_ERROR;
             byte[] received = new byte[1];
-            byte[] parseReceived = new byte[1];
-            Boolean showMessages;
+            byte[] command = new byte[1];
+            Boolean checkResponse;
 
-            showMessages = true;
+            checkResponse = true;
 
-            if (parseReceived.Length < 2)
+            if (command.Length < 2)
                 return (RETURN_CODE.LENGTH_ERROR);
 
 
-            rt = IDTechComm.sendCommand(parseReceived, ref received, showMessages);
+            rt = IDTechComm.sendCommand(command, ref received, checkResponse);
 
             if (rt != RETURN_CODE.SUCCESS)
             {
@@ -250,16 +250,16 @@ namespace Augusta_KB_config
         {
             RETURN_CODE rt = RETURN_CODE.DEVICE_NOT_OPEN_ERROR;
             byte[] received = new byte[1];
-            byte[] parseReceived = new byte[1];
-            Boolean showMessages;
+            byte[] command = new byte[1];
+            Boolean checkResponse;
 
-            showMessages = true;
+            checkResponse = true;
 
-            if (parseReceived.Length < 2)
+            if (command.Length < 2)
                 return (RETURN_CODE.LENGTH_ERROR);
 
 
-            rt = IDTechComm.sendCommand(parseReceived, ref received, showMessages);
+            rt = IDTechComm.sendCommand(command, ref received, checkResponse);
 
             if (rt != RETURN_CODE.SUCCESS)
             {
@@ -290,16 +290,16 @@ namespace Augusta_KB_config
             RETURN_CODE rt = RETURN_CODE.DEVICE_NOT_OPEN_ERROR;
 
             byte[] received = new byte[1];
-            byte[] parseReceived = new byte[1];
-            Boolean showMessages;
+            byte[] command = new byte[1];
+            Boolean checkResponse;
 
-            showMessages = true;
+            checkResponse = true;
 
-            if (parseReceived.Length < 2)
+            if (command.Length < 2)
                 return (RETURN_CODE.LENGTH_ERROR);
 
 
-            rt = IDTechComm.sendCommand(parseReceived, ref received, showMessages);
+            rt = IDTechComm.sendCommand(command, ref received, checkResponse);
 
             if (rt != RETURN_CODE.SUCCESS)
             {
@@ -337,13 +337,13 @@ namespace Augusta_KB_config
         {
             RETURN_CODE rt = RETURN_CODE.DEVICE_NOT_OPEN_ERROR;
             byte[] received = new byte[1];
-            byte[] parseReceived = new byte[1];
+            byte[] command = new byte[1];
 
-            if (parseReceived.Length < 2)
+            if (command.Length < 2)
                 return (RETURN_CODE.LENGTH_ERROR);
 
 
-            rt = IDTechComm.sendCommand(parseReceived, ref received, true);
+            rt = IDTechComm.sendCommand(command, ref received, true);
 
             if (rt != RETURN_CODE.SUCCESS)
             {
@@ -371,13 +371,13 @@ namespace Augusta_KB_config
         {
             RETURN_CODE rt = RETURN_CODE.DEVICE_NOT_OPEN_ERROR;
             byte[] received = new byte[1];
-            byte[] parseReceived = new byte[1];
+            byte[] command = new byte[1];
 
-            if (parseReceived.Length < 2)
+            if (command.Length < 2)
                 return (RETURN_CODE.LENGTH_ERROR);
 
 
-            rt = IDTechComm.sendCommand(parseReceived, ref received, true);
+            rt = IDTechComm.sendCommand(command, ref received, true);
 
             if (rt != RETURN_CODE.SUCCESS)
             {
@@ -423,18 +423,18 @@ namespace Augusta_KB_config
         {
             RETURN_CODE rt = RETURN_CODE.DEVICE_NOT_OPEN_ERROR;
             byte[] received = new byte[1];
-            byte[] parseReceived = new byte[1];
+            byte[] command = new byte[1];
 
             IDT_DEVICE_Types type = IDT_Device.getDeviceType();
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
             DEVICE_INTERFACE_Types device_interface = IDT_Device.getConnectionType();
             int port = IDT_Device.getSerialPort();
 
-            if (parseReceived.Length < 2)
+            if (command.Length < 2)
                 return (RETURN_CODE.LENGTH_ERROR);
 
 
-            rt = IDTechComm.sendCommand(parseReceived, ref received, true);
+            rt = IDTechComm.sendCommand(command, ref received, true);
 
             if (rt != RETURN_CODE.SUCCESS)
             {
@@ -502,13 +502,13 @@ namespace Augusta_KB_config
         {
             RETURN_CODE rt = RETURN_CODE.DEVICE_NOT_OPEN_ERROR;
             byte[] received = new byte[1];
-            byte[] parseReceived = new byte[1];
+            byte[] command = new byte[1];
 
-            if (parseReceived.Length < 2)
+            if (command.Length < 2)
                 return (RETURN_CODE.LENGTH_ERROR);
 
 
-            rt = IDTechComm.sendCommand(parseReceived, ref received, true);
+            rt = IDTechComm.sendCommand(command, ref received, true);
 
             if (rt != RETURN_CODE.SUCCESS)
             {

@@ -8,10 +8,10 @@ namespace Augusta_KB_msr
 
         public static string DLL_Version()
         {
-            string a = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).ProductName;
-            string b = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileVersion;
+            string name = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).ProductName;
+            string version = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileVersion;
 
-            return string.Format("{0}, Version {1}\r\n", a, b);
+            return string.Format("{0}, Version {1}\r\n", name, version);
         }
 
 
@@ -55,8 +55,6 @@ namespace Augusta_KB_msr
             var sendBuffer = new byte[1];
             var withResponse = true;
 
-            withResponse = true;
-
             if (isBufferMode)
             {
                 sendBuffer = IDTechSDK.Common.getByteArray("531A0132");
@@ -89,8 +87,6 @@ namespace Augusta_KB_msr
             var sendBuffer = new byte[1];
             var withResponse = true;
 
-            withResponse = true;
-
             sendBuffer = IDTechSDK.Common.getByteArray("531A0130");
 
             if (sendBuffer.Length < 2) return IDTechSDK.RETURN_CODE.MP_ERROR_INVALID_COMMAND_BYTE;
@@ -115,9 +111,7 @@ namespace Augusta_KB_msr
             byte[] rStatus = new byte[1];
             var sendBuffer = new byte[1];
             var withResponse = true;
-            byte tmpp;
-
-            withResponse = true;
+            byte functionStatus;
 
             sendBuffer = IDTechSDK.Common.getByteArray("521A");
 
@@ -131,23 +125,23 @@ namespace Augusta_KB_msr
             {
                 if (rStatus[0] == 0x1A || rStatus.Length == 3)
                 {
-                    tmpp = rStatus[2];
+                    functionStatus = rStatus[2];
 
-                    if (tmpp == 0x30) //0
+                    if (functionStatus == 0x30) //0
                         enable = false;
-                    else if (tmpp == 0x31) //1
+                    else if (functionStatus == 0x31) //1
                     {
                         enable = true;
                         isBufferMode = false;
                         withNotification = false;
                     }
-                    else if (tmpp == 0x32) //2
+                    else if (functionStatus == 0x32) //2
                     {
                         enable = true;
                         isBufferMode = true;
                         withNotification = true;
                     }
-                    else if (tmpp == 0x33) //3
+                    else if (functionStatus == 0x33) //3
                     {
                         enable = true;
                         isBufferMode = true;
@@ -238,8 +232,6 @@ namespace Augusta_KB_msr
             var sendBuffer = new byte[1];
             var withResponse = true;
 
-            withResponse = true;
-
             sendBuffer = IDTechSDK.Common.getByteArray("464D01");
 
             if (sendBuffer.Length < 2) return IDTechSDK.RETURN_CODE.MP_ERROR_INVALID_COMMAND_BYTE;
@@ -281,8 +273,6 @@ namespace Augusta_KB_msr
             var valLength = val.Length;
             var macLength = MAC.Length;
 
-            withResponse = true;
-
             if (IDTechSDK.Profile.getComm(IDTechSDK.IDT_Device._deviceType, IDTechSDK.IDT_Device._connectionType).isSRED)
             {
                 // PinPad has MAC in the val. No "00 00"
@@ -316,8 +306,6 @@ namespace Augusta_KB_msr
             var sendBuffer = new byte[1];
             var withResponse = true;
 
-            withResponse = true;
-
             sendBuffer = IDTechSDK.Common.getByteArray("52" + setting.ToString("X2"));
 
             if (sendBuffer.Length < 2) return IDTechSDK.RETURN_CODE.MP_ERROR_INVALID_COMMAND_BYTE;
@@ -342,8 +330,6 @@ namespace Augusta_KB_msr
             byte[] rStatus = new byte[1];
             var sendBuffer = new byte[1];
             var withResponse = true;
-
-            withResponse = true;
 
             sendBuffer = IDTechSDK.Common.getByteArray("52" + setting.ToString("X2"));
 
@@ -376,8 +362,6 @@ namespace Augusta_KB_msr
             var sendBuffer = new byte[1];
             var withResponse = true;
 
-            withResponse = true;
-
             sendBuffer = IDTechSDK.Common.getByteArray("5249");
 
             if (sendBuffer.Length < 2) return IDTechSDK.RETURN_CODE.MP_ERROR_INVALID_COMMAND_BYTE;
@@ -402,8 +386,6 @@ namespace Augusta_KB_msr
             byte[] rStatus = new byte[1];
             var sendBuffer = new byte[1];
             var withResponse = true;
-
-            withResponse = true;
 
             sendBuffer = IDTechSDK.Common.getByteArray("5250");
 
@@ -430,8 +412,6 @@ namespace Augusta_KB_msr
             var sendBuffer = new byte[1];
             var withResponse = true;
 
-            withResponse = true;
-
             sendBuffer = IDTechSDK.Common.getByteArray("524C");
 
             if (sendBuffer.Length < 2) return IDTechSDK.RETURN_CODE.MP_ERROR_INVALID_COMMAND_BYTE;
@@ -456,8 +436,6 @@ namespace Augusta_KB_msr
             byte[] rStatus = new byte[1];
             var sendBuffer = new byte[1];
             var withResponse = true;
-
-            withResponse = true;
 
             sendBuffer = IDTechSDK.Common.getByteArray("5284");
 
@@ -484,8 +462,6 @@ namespace Augusta_KB_msr
             var sendBuffer = new byte[1];
             var withResponse = true;
 
-            withResponse = true;
-
             sendBuffer = IDTechSDK.Common.getByteArray("5286");
 
             if (sendBuffer.Length < 2) return IDTechSDK.RETURN_CODE.MP_ERROR_INVALID_COMMAND_BYTE;
@@ -510,8 +486,6 @@ namespace Augusta_KB_msr
             byte[] rStatus = new byte[1];
             var sendBuffer = new byte[1];
             var withResponse = true;
-
-            withResponse = true;
 
             sendBuffer = IDTechSDK.Common.getByteArray("53" + setting.ToString("X2") + "01" + val.ToString("X2"));
 
@@ -545,8 +519,6 @@ namespace Augusta_KB_msr
 
             var valLength = val.Length;
 
-            withResponse = true;
-
             sendBuffer = IDTechSDK.Common.getByteArray("53" + setting.ToString("X2") + (valLength + 1).ToString("X2") + valLength.ToString("X2") + IDTechSDK.Common.getHexStringFromBytes(val));
 
             if (sendBuffer.Length < 2) return IDTechSDK.RETURN_CODE.MP_ERROR_INVALID_COMMAND_BYTE;
@@ -572,8 +544,6 @@ namespace Augusta_KB_msr
             var sendBuffer = new byte[1];
             var withResponse = true;
 
-            withResponse = true;
-
             sendBuffer = IDTechSDK.Common.getByteArray("534901" + val.ToString("X2"));
 
             if (sendBuffer.Length < 2) return IDTechSDK.RETURN_CODE.MP_ERROR_INVALID_COMMAND_BYTE;
@@ -598,8 +568,6 @@ namespace Augusta_KB_msr
             byte[] rStatus = new byte[1];
             var sendBuffer = new byte[1];
             var withResponse = true;
-
-            withResponse = true;
 
             var maskVal = mask ? (byte)0x30 : (byte)0x31;
 
@@ -628,8 +596,6 @@ namespace Augusta_KB_msr
             var sendBuffer = new byte[1];
             var withResponse = true;
 
-            withResponse = true;
-
             var encVal = (byte)(0x30 + encryption);
 
             sendBuffer = IDTechSDK.Common.getByteArray("534C01" + encVal.ToString("X2"));
@@ -656,8 +622,6 @@ namespace Augusta_KB_msr
             byte[] rStatus = new byte[1];
             var sendBuffer = new byte[1];
             var withResponse = true;
-
-            withResponse = true;
 
             byte encVal = 0x00;
             encVal += (byte)(track1 ? 0x01 : 0x00);
@@ -689,8 +653,6 @@ namespace Augusta_KB_msr
             byte[] rStatus = new byte[1];
             var sendBuffer = new byte[1];
             var withResponse = true;
-
-            withResponse = true;
 
             byte encVal = 0x00;
             encVal += (byte)(track1 ? 0x01 : 0x00);

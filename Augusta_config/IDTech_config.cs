@@ -30,14 +30,14 @@ namespace Augusta_config
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if ((recvData[0] != 6) || (recvData.Length < 2))    // 0x06 followed by data
+            if ((recvData[0] != IDTechSDK.Common.ACK) || (recvData.Length < 2))    // 0x06 followed by data
             {
                 //#IDG_RESPONSE_FAILURE start
                 if ((recvData.Length == 3 || recvData.Length == 6))
                 {
-                    if (recvData[0] == 21)      // 0x15 followed by status code
+                    if (recvData[0] == IDTechSDK.Common.NAK)      // 0x15 followed by status code
                     {
-                        return (RETURN_CODE)(((ushort)recvData[1] << 8) + (ushort)recvData[2]);
+                        return (RETURN_CODE)((recvData[1] << 8) + recvData[2]);
                     }
                 }
                 //#IDG_RESPONSE_FAILURE end
@@ -70,14 +70,14 @@ namespace Augusta_config
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if ((recvData[0] != 6) || (recvData.Length < 2))    // 0x06 followed by data
+            if ((recvData[0] != IDTechSDK.Common.ACK) || (recvData.Length < 2))    // 0x06 followed by data
             {
                 //#IDG_RESPONSE_FAILURE start
                 if ((recvData.Length == 3 || recvData.Length == 6))
                 {
-                    if (recvData[0] == 21)      // 0x15 followed by status code
+                    if (recvData[0] == IDTechSDK.Common.NAK)      // 0x15 followed by status code
                     {
-                        return (RETURN_CODE)(((ushort)recvData[1] << 8) + (ushort)recvData[2]);
+                        return (RETURN_CODE)((recvData[1] << 8) + recvData[2]);
                     }
                 }
                 //#IDG_RESPONSE_FAILURE end
@@ -129,14 +129,14 @@ namespace Augusta_config
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (recvData[0] != 6)     //**0x06** indicates success.
+            if (recvData[0] != IDTechSDK.Common.ACK)     //**0x06** indicates success.
             {
                 //***check if it's IDG_RESPONSE_FAILURE start
                 if ((recvData.Length == 3 || recvData.Length == 6))
                 {
-                    if (recvData[0] == 21)      // 0x15 followed by status code
+                    if (recvData[0] == IDTechSDK.Common.NAK)      // 0x15 followed by status code
                     {
-                        return (RETURN_CODE)(((ushort)recvData[1] << 8) + (ushort)recvData[2]);
+                        return (RETURN_CODE)((recvData[1] << 8) + recvData[2]);
                     }
                 }
                 //***check if it's IDG_RESPONSE_FAILURE end
@@ -173,14 +173,14 @@ namespace Augusta_config
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (recvData[0] != 6)     //**0x06** indicates success.
+            if (recvData[0] != IDTechSDK.Common.ACK)     //**0x06** indicates success.
             {
                 //***check if it's IDG_RESPONSE_FAILURE start
                 if ((recvData.Length == 3 || recvData.Length == 6))
                 {
-                    if (recvData[0] == 21)      // 0x15 followed by status code
+                    if (recvData[0] == IDTechSDK.Common.NAK)      // 0x15 followed by status code
                     {
-                        return (RETURN_CODE)(((ushort)recvData[1] << 8) + (ushort)recvData[2]);
+                        return (RETURN_CODE)((recvData[1] << 8) + recvData[2]);
                     }
                 }
                 //***check if it's IDG_RESPONSE_FAILURE end
@@ -207,14 +207,14 @@ namespace Augusta_config
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (recvData[0] != 6)     //**0x06** indicates success.
+            if (recvData[0] != IDTechSDK.Common.ACK)     //**0x06** indicates success.
             {
                 //***check if it's IDG_RESPONSE_FAILURE start
                 if ((recvData.Length == 3 || recvData.Length == 6))
                 {
-                    if (recvData[0] == 21)      // 0x15 followed by status code
+                    if (recvData[0] == IDTechSDK.Common.NAK)      // 0x15 followed by status code
                     {
-                        return (RETURN_CODE)(((ushort)recvData[1] << 8) + (ushort)recvData[2]);
+                        return (RETURN_CODE)((recvData[1] << 8) + recvData[2]);
                     }
                 }
                 //***check if it's IDG_RESPONSE_FAILURE end
@@ -268,14 +268,14 @@ namespace Augusta_config
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (recvData[0] != 6)     //**0x06** indicates success.
+            if (recvData[0] != IDTechSDK.Common.ACK)     //**0x06** indicates success.
             {
                 //***check if it's IDG_RESPONSE_FAILURE start
                 if ((recvData.Length == 3 || recvData.Length == 6))
                 {
-                    if (recvData[0] == 21)      // 0x15 followed by status code
+                    if (recvData[0] == IDTechSDK.Common.NAK)      // 0x15 followed by status code
                     {
-                        return (RETURN_CODE)(((ushort)recvData[1] << 8) + (ushort)recvData[2]);
+                        return (RETURN_CODE)((recvData[1] << 8) + recvData[2]);
                     }
                 }
                 //***check if it's IDG_RESPONSE_FAILURE end
@@ -302,14 +302,14 @@ namespace Augusta_config
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (recvData[0] != 6)     //**0x06** indicates success.
+            if (recvData[0] != IDTechSDK.Common.ACK)     //**0x06** indicates success.
             {
                 //***check if it's IDG_RESPONSE_FAILURE start
                 if ((recvData.Length == 3 || recvData.Length == 6))
                 {
-                    if (recvData[0] == 21)      // 0x15 followed by status code
+                    if (recvData[0] == IDTechSDK.Common.NAK)      // 0x15 followed by status code
                     {
-                        return (RETURN_CODE)(((ushort)recvData[1] << 8) + (ushort)recvData[2]);
+                        return (RETURN_CODE)((recvData[1] << 8) + recvData[2]);
                     }
                 }
                 //***check if it's IDG_RESPONSE_FAILURE end
@@ -355,14 +355,14 @@ namespace Augusta_config
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (recvData[0] != 6)     //**0x06** indicates success.
+            if (recvData[0] != IDTechSDK.Common.ACK)     //**0x06** indicates success.
             {
                 //***check if it's IDG_RESPONSE_FAILURE start
                 if ((recvData.Length == 3 || recvData.Length == 6))
                 {
-                    if (recvData[0] == 21)      // 0x15 followed by status code
+                    if (recvData[0] == IDTechSDK.Common.NAK)      // 0x15 followed by status code
                     {
-                        return (RETURN_CODE)(((ushort)recvData[1] << 8) + (ushort)recvData[2]);
+                        return (RETURN_CODE)((recvData[1] << 8) + recvData[2]);
                     }
                 }
                 //***check if it's IDG_RESPONSE_FAILURE end
@@ -386,14 +386,14 @@ namespace Augusta_config
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if ((recvData[0] != 6) || (recvData.Length < 2))    // 0x06 followed by data
+            if ((recvData[0] != IDTechSDK.Common.ACK) || (recvData.Length < 2))    // 0x06 followed by data
             {
                 //#IDG_RESPONSE_FAILURE start
                 if ((recvData.Length == 3 || recvData.Length == 6))
                 {
-                    if (recvData[0] == 21)      // 0x15 followed by status code
+                    if (recvData[0] == IDTechSDK.Common.NAK)      // 0x15 followed by status code
                     {
-                        return (RETURN_CODE)(((ushort)recvData[1] << 8) + (ushort)recvData[2]);
+                        return (RETURN_CODE)((recvData[1] << 8) + recvData[2]);
                     }
                 }
                 //#IDG_RESPONSE_FAILURE end
@@ -440,14 +440,14 @@ namespace Augusta_config
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (recvData[0] != 6)     //**0x06** indicates success.
+            if (recvData[0] != IDTechSDK.Common.ACK)     //**0x06** indicates success.
             {
                 //***check if it's IDG_RESPONSE_FAILURE start
                 if ((recvData.Length == 3 || recvData.Length == 6))
                 {
-                    if (recvData[0] == 21)      // 0x15 followed by status code
+                    if (recvData[0] == IDTechSDK.Common.NAK)      // 0x15 followed by status code
                     {
-                        return (RETURN_CODE)(((ushort)recvData[1] << 8) + (ushort)recvData[2]);
+                        return (RETURN_CODE)((recvData[1] << 8) + recvData[2]);
                     }
                 }
                 //***check if it's IDG_RESPONSE_FAILURE end
@@ -508,14 +508,14 @@ namespace Augusta_config
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
 
-            if (recvData[0] != 6)     //**0x06** indicates success.
+            if (recvData[0] != IDTechSDK.Common.ACK)     //**0x06** indicates success.
             {
                 //***check if it's IDG_RESPONSE_FAILURE start
                 if ((recvData.Length == 3 || recvData.Length == 6))
                 {
-                    if (recvData[0] == 21)      // 0x15 followed by status code
+                    if (recvData[0] == IDTechSDK.Common.NAK)      // 0x15 followed by status code
                     {
-                        return (RETURN_CODE)(((ushort)recvData[1] << 8) + (ushort)recvData[2]);
+                        return (RETURN_CODE)((recvData[1] << 8) + recvData[2]);
                     }
                 }
                 //***check if it's IDG_RESPONSE_FAILURE end

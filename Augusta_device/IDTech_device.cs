@@ -41,8 +41,6 @@ namespace Augusta_device
             var sha256 = new SHA256Managed();
             byte[] hashValue = sha256.ComputeHash(textBytes);
 
-            hash = String.Empty;
-
             foreach (byte x in hashValue)
             {
                 hash += String.Format("{0:x2}", x);
@@ -53,11 +51,9 @@ namespace Augusta_device
 
         public static string DLL_Version()
         {
-            string deviceType = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductName;
+            string productName = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductName;
             string version = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
-            string strOutput = string.Format("{0}, Version {1}\r\n", deviceType, version);
-
-            return strOutput;
+            return string.Format("{0}, Version {1}\r\n", productName, version);
         }
 
         public static IDTechSDK.RETURN_CODE device_getBootloaderVersion(ref string version)
@@ -82,12 +78,10 @@ namespace Augusta_device
 
         public static IDTechSDK.RETURN_CODE device_getFirmwareVersion(ref string version)
         {
-            bool checkResponse = false;
+            bool checkResponse = true;
 
             byte[] response = new byte[1];
-            byte[] cmd = new byte[1];
-            cmd = IDTechSDK.Common.getByteArray("784601");
-            checkResponse = true;
+            byte[] cmd = IDTechSDK.Common.getByteArray("784601");
 
             if (cmd.Length < 2)
                 return IDTechSDK.RETURN_CODE.BYTE_ARRAY_EMPTY;
@@ -103,7 +97,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
                 if (response.Length == 2 && response[0] == IDTechSDK.Common.NAK)
@@ -375,7 +369,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
                 if (response.Length == 2 && response[0] == IDTechSDK.Common.NAK)
@@ -406,7 +400,7 @@ namespace Augusta_device
                 {
                     if (response1[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response1[1] << 8) + response1[2]);
+                        return (IDTechSDK.RETURN_CODE)((response1[1] << 8) + response1[2]);
                     }
                 }
                 if (response1.Length == 2 && response1[0] == IDTechSDK.Common.NAK)
@@ -574,7 +568,7 @@ namespace Augusta_device
             {
                 IDTechSDK.IDT_Device.firmwareUpdate = true;
                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(type, notificationCallback, RETURN_CODE.FIRMWARE_LOADING);
-                rt = device_sendVivoCommandP2(0xC7, ((byte)0x41), null, ref result);
+                rt = device_sendVivoCommandP2(0xC7, 0x41, null, ref result);
 
                 switch (rt)
                 {
@@ -591,7 +585,7 @@ namespace Augusta_device
                         System.Threading.Thread.Sleep(2000);
                         IDTechSDK.IDT_Device.setDeviceType(type1, connection1, protocol1);
 
-                        rt = device_sendVivoCommandP2(0xC7, ((byte)0x11), null, ref result);
+                        rt = device_sendVivoCommandP2(0xC7, 0x11, null, ref result);
 
                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
@@ -1078,7 +1072,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -1111,7 +1105,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -1164,7 +1158,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -1193,9 +1187,7 @@ namespace Augusta_device
             bool checkResponse = true;
 
             byte[] response = new byte[1];
-            byte[] cmd = new byte[1];
-
-            cmd = IDTechSDK.Common.getByteArray("75460DFF55");
+            byte[] cmd = IDTechSDK.Common.getByteArray("75460DFF55");
 
             if (cmd.Length < 2)
                 return IDTechSDK.RETURN_CODE.BYTE_ARRAY_EMPTY;
@@ -1211,7 +1203,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -1231,9 +1223,7 @@ namespace Augusta_device
             bool checkResponse = true;
 
             byte[] response = new byte[1];
-            byte[] cmd = new byte[1];
-           
-            cmd = IDTechSDK.Common.getByteArray("7846500100");
+            byte[] cmd = IDTechSDK.Common.getByteArray("7846500100");
 
             if (cmd.Length < 2)
                 return IDTechSDK.RETURN_CODE.BYTE_ARRAY_EMPTY;
@@ -1248,7 +1238,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -1263,9 +1253,7 @@ namespace Augusta_device
             bool checkResponse = true;
 
             byte[] response = new byte[1];
-            byte[] cmd = new byte[1];
-
-            cmd = IDTechSDK.Common.getByteArray("784D0155555555AAAAAAAA");
+            byte[] cmd = IDTechSDK.Common.getByteArray("784D0155555555AAAAAAAA");
 
             if (cmd.Length < 2)
                 return IDTechSDK.RETURN_CODE.BYTE_ARRAY_EMPTY;
@@ -1280,7 +1268,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -1309,7 +1297,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -1324,9 +1312,9 @@ namespace Augusta_device
 
         static string postURL(string url)
         {
-            WebClient proxy = new WebClient();
+            WebClient webClient = new WebClient();
 
-            return proxy.DownloadString(url);
+            return webClient.DownloadString(url);
         }
 
         public static IDTechSDK.RETURN_CODE device_startRKI()
@@ -1414,7 +1402,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -1433,9 +1421,7 @@ namespace Augusta_device
             bool checkResponse = true;
 
             byte[] response = new byte[1];
-            byte[] cmd = new byte[1];
-
-            cmd = IDTechSDK.Common.getByteArray("784605");
+            byte[] cmd = IDTechSDK.Common.getByteArray("784605");
 
             if (cmd.Length < 2)
                 return IDTechSDK.RETURN_CODE.BYTE_ARRAY_EMPTY;
@@ -1451,7 +1437,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -1494,7 +1480,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -1544,7 +1530,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -1633,7 +1619,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -1759,7 +1745,7 @@ namespace Augusta_device
             byte[] response = new byte[1];
             byte[] cmd = new byte[1];
             int length = 0;
-            byte[] filenameLength = null;
+            byte[] fileHeader = null;
             byte[] cmdParameters = null;
             string last = null;
             int total = _file.Length / segment;
@@ -1795,8 +1781,7 @@ namespace Augusta_device
             IDT_Device.sendFileTransferCallback(IDT_DEVICE_Types.VP3000, progress, RETURN_CODE.COMMAND_SUCCESS_ON_DEVICE);
 
             bool isLast = false;
-            int length1 = _file.Length;
-            if (length1 > 0)
+            if (_file.Length > 0)
             {
                 do
                 {
@@ -1808,20 +1793,19 @@ namespace Augusta_device
                         isLast = false;
                     }
 
-                    filenameLength = IDTechSDK.Common.EncodeStringToBytes(_fileName + "\0" + Convert.ToString(_file.Length) + "\0" + last + "\0");
-                    cmdParameters = null;
+                    fileHeader = IDTechSDK.Common.EncodeStringToBytes(_fileName + "\0" + Convert.ToString(_file.Length) + "\0" + last + "\0");
                     if (_file.Length - length > segment)
                     {
-                        cmdParameters = new byte[filenameLength.Length + segment];
-                        Array.Copy(filenameLength, cmdParameters, filenameLength.Length);
-                        Array.Copy(_file, length, cmdParameters, filenameLength.Length, segment);
+                        cmdParameters = new byte[fileHeader.Length + segment];
+                        Array.Copy(fileHeader, cmdParameters, fileHeader.Length);
+                        Array.Copy(_file, length, cmdParameters, fileHeader.Length, segment);
                         length = length + segment;
                     }
                     else
                     {
-                        cmdParameters = new byte[filenameLength.Length + _file.Length - length];
-                        Array.Copy(filenameLength, cmdParameters, filenameLength.Length);
-                        Array.Copy(_file, length, cmdParameters, filenameLength.Length, _file.Length - length);
+                        cmdParameters = new byte[fileHeader.Length + _file.Length - length];
+                        Array.Copy(fileHeader, cmdParameters, fileHeader.Length);
+                        Array.Copy(_file, length, cmdParameters, fileHeader.Length, _file.Length - length);
                         length = -1;
                     }
 
@@ -2059,7 +2043,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -2113,7 +2097,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -2151,7 +2135,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -2164,9 +2148,7 @@ namespace Augusta_device
         public static IDTechSDK.RETURN_CODE device_getKeyStatus(ref byte[] status)
         {
             byte[] response = new byte[1];
-            byte[] cmd = new byte[1];
-
-            cmd = IDTechSDK.Common.getByteArray("784630");
+            byte[] cmd = IDTechSDK.Common.getByteArray("784630");
 
             if (cmd.Length < 2)
                 return IDTechSDK.RETURN_CODE.BYTE_ARRAY_EMPTY;
@@ -2182,7 +2164,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -2202,9 +2184,7 @@ namespace Augusta_device
         public static IDTechSDK.RETURN_CODE device_getKeyStatus_new(ref byte[] status)
         {
             byte[] response = new byte[1];
-            byte[] cmd = new byte[1];
-
-            cmd = IDTechSDK.Common.getByteArray("784625");
+            byte[] cmd = IDTechSDK.Common.getByteArray("784625");
 
             if (cmd.Length < 2)
                 return IDTechSDK.RETURN_CODE.BYTE_ARRAY_EMPTY;
@@ -2220,7 +2200,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -2271,7 +2251,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -2300,7 +2280,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -2313,9 +2293,7 @@ namespace Augusta_device
         public static IDTechSDK.RETURN_CODE device_rebootDevice()
         {
             byte[] response = new byte[1];
-            byte[] cmd = new byte[1];
-            
-            cmd = IDTechSDK.Common.getByteArray("784649");
+            byte[] cmd = IDTechSDK.Common.getByteArray("784649");
 
             if (cmd.Length < 2)
                 return IDTechSDK.RETURN_CODE.BYTE_ARRAY_EMPTY;
@@ -2331,7 +2309,7 @@ namespace Augusta_device
                 {
                     if (response[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(response[1] << 8) + response[2]);
+                        return (IDTechSDK.RETURN_CODE)((response[1] << 8) + response[2]);
                     }
                 }
 
@@ -2353,9 +2331,7 @@ namespace Augusta_device
             byte[] result = new byte[1];
             byte[] value = new byte[1];
 
-            bool checkResponse = true;
-
-            checkResponse = calcLRC;
+            bool checkResponse = calcLRC;
 
             if (cmd == null || cmd.Length == 0)
                 return IDTechSDK.RETURN_CODE.DEVICE_RESPONSE_NULL;
@@ -2384,7 +2360,7 @@ namespace Augusta_device
             {
                 if (result.Length == 3 && result[0] == IDTechSDK.Common.NAK)
                 {
-                    return (IDTechSDK.RETURN_CODE)((int)(result[1] << 8) + result[2]);
+                    return (IDTechSDK.RETURN_CODE)((result[1] << 8) + result[2]);
                 }
                 if (result[3] != IDTechSDK.Common.ACK)
                 {
@@ -2392,7 +2368,7 @@ namespace Augusta_device
                     {
                         if (result[3] == IDTechSDK.Common.NAK)
                         {
-                            return (IDTechSDK.RETURN_CODE)((int)(result[4] << 8) + result[5]);
+                            return (IDTechSDK.RETURN_CODE)((result[4] << 8) + result[5]);
                         }
                     }
                     if (result.Length == 2 && result[0] == IDTechSDK.Common.NAK)
@@ -2411,7 +2387,7 @@ namespace Augusta_device
                     {
                         if (result[0] == IDTechSDK.Common.NAK)
                         {
-                            return (IDTechSDK.RETURN_CODE)((int)(result[1] << 8) + result[2]);
+                            return (IDTechSDK.RETURN_CODE)((result[1] << 8) + result[2]);
                         }
                     }
 
@@ -2454,7 +2430,7 @@ namespace Augusta_device
                 {
                     if (result[0] == IDTechSDK.Common.NAK)
                     {
-                        return (IDTechSDK.RETURN_CODE)((int)(result[1] << 8) + result[2]);
+                        return (IDTechSDK.RETURN_CODE)((result[1] << 8) + result[2]);
                     }
                 }
 

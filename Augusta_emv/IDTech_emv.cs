@@ -307,13 +307,13 @@ namespace Augusta_emv
                 return RETURN_CODE.DEVICE_UNKOWN_FAILURE;
             }
             response = new byte[OUT_data[1]][];
-            int count = 3;
+            int offset = 3;
             for (int i = 0; i < response.Length; i++)
             {
-                response[i] = new byte[OUT_data[count]];
-                count += 2;
+                response[i] = new byte[OUT_data[offset]];
+                offset += 2;
                 for (int j = 0; j < response[i].Length; j++)
-                    response[i][j] = OUT_data[count++];
+                    response[i][j] = OUT_data[offset++];
             }
 
             return rt;
@@ -833,13 +833,13 @@ namespace Augusta_emv
             if (!lookup.TryGetValue("9F02", out temp))
             {
                 char[] delimiter = new char[] { '.' };
-                string[] whole = amount.ToString(CultureInfo.InvariantCulture).Split(delimiter);
+                string[] parts = amount.ToString(CultureInfo.InvariantCulture).Split(delimiter);
                 char[] decimals = new char[] { };
-                if (whole.Length == 2)
-                    decimals = whole[1].ToCharArray();
+                if (parts.Length == 2)
+                    decimals = parts[1].ToCharArray();
 
                 char[] myDecimals = new char[exponent];
-                char[] myWhole = whole[0].ToCharArray();
+                char[] myWhole = parts[0].ToCharArray();
                 for (int i = 0; i < exponent; i++)
                     myDecimals[i] = '0';
 
@@ -879,13 +879,13 @@ namespace Augusta_emv
             {
 
                 char[] delimiter = new char[] { '.' };
-                string[] whole = amtOther.ToString(CultureInfo.InvariantCulture).Split(delimiter);
+                string[] parts = amtOther.ToString(CultureInfo.InvariantCulture).Split(delimiter);
                 char[] decimals = new char[] { };
-                if (whole.Length == 2)
-                    decimals = whole[1].ToCharArray();
+                if (parts.Length == 2)
+                    decimals = parts[1].ToCharArray();
 
                 char[] myDecimals = new char[exponent];
-                char[] myWhole = whole[0].ToCharArray();
+                char[] myWhole = parts[0].ToCharArray();
                 for (int i = 0; i < exponent; i++)
                     myDecimals[i] = '0';
 
@@ -965,11 +965,11 @@ namespace Augusta_emv
                     }
                 }
 
-                bool bBER = false, bTDUKPTContinuityCounter = false;
+                bool bMSREncryption = false, bICCEncryption = false;
 
-                if (IDT_Device.SharedController.config_getEncryptionControl(ref bBER, ref bTDUKPTContinuityCounter) == RETURN_CODE.SUCCESS)
+                if (IDT_Device.SharedController.config_getEncryptionControl(ref bMSREncryption, ref bICCEncryption) == RETURN_CODE.SUCCESS)
                 {
-                    IDT_Device.isMSREncryptionEnabled = bBER;
+                    IDT_Device.isMSREncryptionEnabled = bMSREncryption;
                 }
 
                 IDT_Device.needCheckDataKeyExist = false;
@@ -1252,46 +1252,46 @@ namespace Augusta_emv
                     string temp = Common.getHexStringFromBytes(tlvScripts);
                 }
             }
-            string temp0 = "";
-            string temp1 = "";
-            string temp2 = "";
-            string temp3 = "";
+            string tlvHex = "";
+            string authCodeTlv = "";
+            string iadTlv = "";
+            string scriptsHex = "";
 
             if (!commError)
             {
                 if (authCode != null)
                 {
-                    temp1 = "8A" + authCode.Length.ToString("X2") + Common.getHexStringFromBytes(authCode);
+                    authCodeTlv = "8A" + authCode.Length.ToString("X2") + Common.getHexStringFromBytes(authCode);
                 }
                 if (iad != null)
                 {
-                    temp2 = "91" + iad.Length.ToString("X2") + Common.getHexStringFromBytes(iad);
+                    iadTlv = "91" + iad.Length.ToString("X2") + Common.getHexStringFromBytes(iad);
                 }
                 if (tlvScripts != null)
                 {
-                    temp3 = Common.getHexStringFromBytes(tlvScripts);
+                    scriptsHex = Common.getHexStringFromBytes(tlvScripts);
                 }
             }
 
             if (tlv != null)
             {
-                temp0 = Common.getHexStringFromBytes(tlv).ToUpper();
+                tlvHex = Common.getHexStringFromBytes(tlv).ToUpper();
             }
 
-            if (temp0.Contains("DFEF510101"))
+            if (tlvHex.Contains("DFEF510101"))
             {
                 IDT_Device._bypassCompletion = true;
-                temp0 = temp0.Replace("DFEF510101", "");
+                tlvHex = tlvHex.Replace("DFEF510101", "");
             }
 
-            string hexTmp = "72460503" + hostResponse + temp1 + temp2 + temp3 + temp0;
+            string hexTmp = "72460503" + hostResponse + authCodeTlv + iadTlv + scriptsHex + tlvHex;
 
-            packet = Common.getByteArray("72460503" + hostResponse + temp1 + temp2 + temp3 + temp0);
+            packet = Common.getByteArray("72460503" + hostResponse + authCodeTlv + iadTlv + scriptsHex + tlvHex);
 
             if (Profile.getComm(IDT_DEVICE_Types.Augusta, DEVICE_INTERFACE_Types.HID).isAlternate)
             {
-                temp0 += "DFEE1A485F2857DF4ADF4C849F395F349F279F029F039F349F359F1E9F539F099F41DF4D9F269F10829F369F37959A9C9F339F15DF4FDF4F9F075F255F24DF4BDFEE23DFEE25DFEE265ADF34";
-                packet = Common.getByteArray("72460503" + hostResponse + temp1 + temp2 + temp3 + temp0);
+                tlvHex += "DFEE1A485F2857DF4ADF4C849F395F349F279F029F039F349F359F1E9F539F099F41DF4D9F269F10829F369F37959A9C9F339F15DF4FDF4F9F075F255F24DF4BDFEE23DFEE25DFEE265ADF34";
+                packet = Common.getByteArray("72460503" + hostResponse + authCodeTlv + iadTlv + scriptsHex + tlvHex);
             }
 
             if (packet.Length < 2)

@@ -6,9 +6,9 @@ namespace Augusta_icc
     {
         public static string DLL_Version()
         {
-            string strfileName = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).ProductName;
+            string strProductName = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).ProductName;
             string strversion = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileVersion;
-            return string.Format("{0}, Version {1}\r\n", strfileName, strversion);
+            return string.Format("{0}, Version {1}\r\n", strProductName, strversion);
         }
         public static RETURN_CODE icc_powerOnICC(ref byte[] ATR)
         {
@@ -21,7 +21,7 @@ namespace Augusta_icc
                 RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if ((data[0] != 0x06 || data.Length < 2))
+                if ((data[0] != Common.ACK || data.Length < 2))
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -48,7 +48,7 @@ namespace Augusta_icc
                 RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if ((data[0] != 0x06 || data.Length < 2))
+                if ((data[0] != Common.ACK || data.Length < 2))
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -79,7 +79,7 @@ namespace Augusta_icc
                 RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if (data[0] != 0x06)
+                if (data[0] != Common.ACK)
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -118,7 +118,7 @@ namespace Augusta_icc
                 RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if (data[0] != 0x06)
+                if (data[0] != Common.ACK)
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -148,7 +148,7 @@ namespace Augusta_icc
                     rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if ((data[0] != 0x06 || data.Length < 2))
+                if ((data[0] != Common.ACK || data.Length < 2))
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -180,7 +180,7 @@ namespace Augusta_icc
                     rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if ((data[0] != 0x06 || data.Length < 2))
+                if ((data[0] != Common.ACK || data.Length < 2))
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -189,12 +189,12 @@ namespace Augusta_icc
                     }
                     return RETURN_CODE.RETURN_CODE_DO_FAIL;
                 }
-                byte[] seceond = new byte[data.Length - 1];
+                byte[] payload = new byte[data.Length - 1];
                 for (int i = 0; i < data.Length - 1; i++)
                 {
-                    seceond[i] = data[i + 1];
+                    payload[i] = data[i + 1];
                 }
-                status = seceond[0];
+                status = payload[0];
                 return rc;
             }
         }
@@ -214,7 +214,7 @@ namespace Augusta_icc
                 RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if (data[0] != 0x06)
+                if (data[0] != Common.ACK)
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -243,7 +243,7 @@ namespace Augusta_icc
                 RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if (data[0] != 0x06)
+                if (data[0] != Common.ACK)
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -267,7 +267,7 @@ namespace Augusta_icc
                 RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if ((data[0] != 0x06 || data.Length < 2))
+                if ((data[0] != Common.ACK || data.Length < 2))
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -300,7 +300,7 @@ namespace Augusta_icc
                 RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if (data[0] != 0x06)
+                if (data[0] != Common.ACK)
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -329,7 +329,7 @@ namespace Augusta_icc
                 RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if (data[0] != 0x06)
+                if (data[0] != Common.ACK)
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -352,11 +352,10 @@ namespace Augusta_icc
                 if (cmd.Length < 2)
                     return RETURN_CODE.RETURN_CODE_DLL_INVALID_INPUT;
 
-                RETURN_CODE rc = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
-                rc = IDTechComm.sendCommand(cmd, ref data, true);
+                RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if ((data[0] != 0x06 || data.Length < 2))
+                if ((data[0] != Common.ACK || data.Length < 2))
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -378,11 +377,10 @@ namespace Augusta_icc
                 if (cmd.Length < 2)
                     return RETURN_CODE.RETURN_CODE_DLL_INVALID_INPUT;
 
-                RETURN_CODE rc = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
-                rc = IDTechComm.sendCommand(cmd, ref data, true);
+                RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if ((data[0] != 0x06 || data.Length < 2))
+                if ((data[0] != Common.ACK || data.Length < 2))
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -413,7 +411,7 @@ namespace Augusta_icc
                 RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if (data[0] != 0x06)
+                if (data[0] != Common.ACK)
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -443,7 +441,7 @@ namespace Augusta_icc
                 RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if (data[0] != 0x06)
+                if (data[0] != Common.ACK)
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -462,7 +460,7 @@ namespace Augusta_icc
             byte[] data = new byte[1];
 
             byte[] cmd = new byte[1];
-            bool isCommandError = true;
+            bool checkResponse = true;
             if (withNotification)
             {
                 cmd = Common.getByteArray("725301110132");
@@ -475,10 +473,10 @@ namespace Augusta_icc
 
                 if (cmd.Length < 2)
                     return RETURN_CODE.RETURN_CODE_DLL_INVALID_INPUT;
-                RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, isCommandError);
+                RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, checkResponse);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if (data[0] != 0x06)
+                if (data[0] != Common.ACK)
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -497,15 +495,15 @@ namespace Augusta_icc
             byte[] data = new byte[1];
 
             byte[] cmd = new byte[1];
-            bool isCommandError = true;
+            bool checkResponse = true;
             cmd = Common.getByteArray("725301110130");
             {
                 if (cmd.Length < 2)
                     return RETURN_CODE.RETURN_CODE_DLL_INVALID_INPUT;
-                RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, isCommandError);
+                RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, checkResponse);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if (data[0] != 0x06)
+                if (data[0] != Common.ACK)
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {
@@ -528,11 +526,10 @@ namespace Augusta_icc
                 if (cmd.Length < 2)
                     return RETURN_CODE.RETURN_CODE_DLL_INVALID_INPUT;
 
-                RETURN_CODE rc = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
-                rc = IDTechComm.sendCommand(cmd, ref data, true);
+                RETURN_CODE rc = IDTechComm.sendCommand(cmd, ref data, true);
                 if (rc != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return rc;
-                if ((data[0] != 0x06 || data.Length < 2))
+                if ((data[0] != Common.ACK || data.Length < 2))
                 {
                     if (data.Length == 3 || data.Length == 6)
                     {

@@ -10,13 +10,12 @@ namespace Augusta_parse
    class IDTech_parse
     {
 
-        private static byte attributeByte = (byte)0;
+        private static byte attributeByte = 0;
 
         public static string DLL_Version()
         {
-            string strDLL_Name = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).ProductName;
-            string strDLL_Version = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileVersion;
-            return string.Format("{0}, Version {1}\r\n", strDLL_Name, strDLL_Version);
+            System.Diagnostics.FileVersionInfo versionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            return string.Format("{0}, Version {1}\r\n", versionInfo.ProductName, versionInfo.FileVersion);
         }
 
         private static void parserPlaintextNGAMSRFormat(IDTTransactionData cData, byte[] resData)
@@ -25,9 +24,9 @@ namespace Augusta_parse
             cData.captureCardType = CAPTURE_CARD_TYPE.UNKNOWN;
             cData.isCTLS = 2;
 
-            cData.msr_track1Length = (int)resData[3];
-            cData.msr_track2Length = (int)resData[4];
-            cData.msr_track3Length = (int)resData[5];
+            cData.msr_track1Length = resData[3];
+            cData.msr_track2Length = resData[4];
+            cData.msr_track3Length = resData[5];
 
             int index = 9;
 
@@ -91,9 +90,9 @@ namespace Augusta_parse
             IDTTransactionData.setTransactionAttributes(resData[0], ref cData);
 
             cData.msr_captureEncodeStatus = resData[5];
-            int track1Length = (int)resData[6];
-            int track2Length = (int)resData[7];
-            int track3Length = (int)resData[8];
+            int track1Length = resData[6];
+            int track2Length = resData[7];
+            int track3Length = resData[8];
             char dataFormat = (char)resData[9];
             char dataEncryptType = (char)resData[10];
             int paddingLength = 8;
@@ -265,7 +264,7 @@ namespace Augusta_parse
             {
                 tempCtData[i] = (char)resData[i + 1];
             }
-            cData.captureEncryptType = (CAPTURE_ENCRYPT_TYPE)((((int)resData[0] & 0x02) >> 1) + 1);
+            cData.captureEncryptType = (CAPTURE_ENCRYPT_TYPE)(((resData[0] & 0x02) >> 1) + 1);
             IDTTransactionData.setTransactionAttributes(resData[0], ref cData);
             if (resData[1] == (byte)0x25)
             {
@@ -318,8 +317,8 @@ namespace Augusta_parse
         {
             EVENT_NOTIFICATION_Types notification = EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_UNKNOWN;
 
-            bool retV = IDTechSDK.Common.checkNotification(respI, ref notification);
-            if (retV == true)
+            bool isNotification = IDTechSDK.Common.checkNotification(respI, ref notification);
+            if (isNotification == true)
             {
                 RETURN_CODE result = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 IDTTransactionData trans = new IDTTransactionData();
@@ -338,7 +337,7 @@ namespace Augusta_parse
                 }
                 return true;
             }
-            return retV;
+            return isNotification;
         }
 
         private static void threadAuthenticate()
@@ -527,7 +526,7 @@ namespace Augusta_parse
                     IDT_Device.resetSDKStatus();
                     return;
                 }
-                else if (resData.Length > 3 && resData[0] == 0x06 && resData[1] == 0x02)
+                else if (resData.Length > 3 && resData[0] == Common.ACK && resData[1] == 0x02)
                 {
                     int length = resData[2] * 256 + resData[3];
                     if (resData.Length > length + 5)
@@ -619,9 +618,8 @@ namespace Augusta_parse
                 if (resData.Length == 24)
                 {
                     cTrans.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_PIN;
-                    string test = IDTechSDK.Common.getHexStringFromBytes(resData);
-                    string pin = test.Substring(10, (int)resData[4]);
-                    cTrans.pin_KeyEntry = pin;
+                    string resHex = IDTechSDK.Common.getHexStringFromBytes(resData);
+                    cTrans.pin_KeyEntry = resHex.Substring(10, resData[4]);
 
                     IDT_Device.sendCallback(DeviceState.IDT_Device_StartTransaction, null, cTrans, null, result);
                     IDT_Device.pinpadEvent = false;
@@ -697,14 +695,14 @@ namespace Augusta_parse
                                 return;
                             }
                         }
-                        int temp2 = 0;
-                        if (resData[5] == 0x11) temp2 = 1;
-                        byte[] temp3 = new byte[resData.Length - 10 - temp2];
-                        Array.Copy(resData, 7 + temp2, temp3, 0, temp3.Length);
-                        resData = new byte[temp3.Length];
-                        cTrans.msr_rawData = new byte[temp3.Length];
-                        Array.Copy(temp3, resData, resData.Length);
-                        Array.Copy(temp3, cTrans.msr_rawData, cTrans.msr_rawData.Length);
+                        int retapOffset = 0;
+                        if (resData[5] == 0x11) retapOffset = 1;
+                        byte[] msrData = new byte[resData.Length - 10 - retapOffset];
+                        Array.Copy(resData, 7 + retapOffset, msrData, 0, msrData.Length);
+                        resData = new byte[msrData.Length];
+                        cTrans.msr_rawData = new byte[msrData.Length];
+                        Array.Copy(msrData, resData, resData.Length);
+                        Array.Copy(msrData, cTrans.msr_rawData, cTrans.msr_rawData.Length);
                         if ((resData[0] & 0x80) == 0x80)
                         {
                             Common.parserEnhancedEncryptionMSRFormat(cTrans, resData);
@@ -714,7 +712,7 @@ namespace Augusta_parse
                             parserPlaintextNGAMSRFormat(cTrans, resData);
                         }
                         cTrans.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CHIP_FALLBACK;
-                        if (temp2 == 1)
+                        if (retapOffset == 1)
                         {
                             cTrans.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CHIP_RETAP;
                         }
@@ -764,7 +762,7 @@ namespace Augusta_parse
                     break;
             }
 
-            if ((resData.Length == 1 && resData[0] == (byte)0x15) || (resData.Length == 9 && resData[3] == (byte)0x15 && resData[5] == 0x03))    //cancel
+            if ((resData.Length == 1 && resData[0] == Common.NAK) || (resData.Length == 9 && resData[3] == Common.NAK && resData[5] == 0x03))    //cancel
             {
                 if (IDT_Device._deviceType == IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII && IDT_Device._ledStatus > 0)
                 {
@@ -829,8 +827,8 @@ namespace Augusta_parse
                     string track1;
                     if (processedUnencryptedTags.TryGetValue("1F11", out track1))
                     {
-                        byte[] track1Byes = Common.getByteArray(track1);
-                        cTrans.msr_track1 = Encoding.UTF8.GetString(track1Byes);
+                        byte[] track1Bytes = Common.getByteArray(track1);
+                        cTrans.msr_track1 = Encoding.UTF8.GetString(track1Bytes);
                         cTrans.msr_track1Length = cTrans.msr_track1.Length;
                     }
                     string track2;
@@ -1094,7 +1092,7 @@ namespace Augusta_parse
                                 {
                                     byte[] encryTLV = Common.getByteArray(encryptedData);
                                     byte[] temp = new byte[encryTLV.Length - 6];
-                                    Array.Copy(encryTLV, (int)3, temp, 0, temp.Length);
+                                    Array.Copy(encryTLV, 3, temp, 0, temp.Length);
                                     Common.parserEnhancedEncryptionMSRFormat(cTrans, temp);
                                 }
                                 string attributeS = "";
@@ -1183,14 +1181,14 @@ namespace Augusta_parse
                 }
                 if (sender == IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII || sender == IDT_DEVICE_Types.IDT_DEVICE_SHUTTLE || sender == IDT_DEVICE_Types.IDT_DEVICE_ORIGA || sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA || sender == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY_III_BQ || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                 {
-                    attributeByte = (byte)0;
+                    attributeByte = 0;
                     if (resData.Length > 6)
                     {
                         result = (RETURN_CODE)Enum.ToObject(typeof(RETURN_CODE), resData[4] * 256 + resData[5]);
                         attributeByte = resData[6];
                     }
 
-                    if (resData[3] == 0x15)
+                    if (resData[3] == Common.NAK)
                     {
                         IDT_Device.emvEvent = false;
                         IDT_Device.sendCallback(DeviceState.IDT_Device_ICCNotify, null, null, null, result);
@@ -1268,10 +1266,10 @@ namespace Augusta_parse
                             tempDictionary.TryGetValue("DFEE25", out tempResultCode);
                             if (tempResultCode != null && tempResultCode.Length == 4)
                             {
-                                int tempTrans = Int32.Parse(tempResultCode, System.Globalization.NumberStyles.HexNumber);
-                                cTrans.emv_hasReversal = ((tempTrans & 0x0200) == 0x0200);
-                                cTrans.emv_hasAdvise = ((tempTrans & 0x0100) == 0x0100);
-                                eRes = (EMV_RESULT_CODE)Enum.ToObject(typeof(EMV_RESULT_CODE), (tempTrans & 0xFD1F));
+                                int resultCodeValue = Int32.Parse(tempResultCode, System.Globalization.NumberStyles.HexNumber);
+                                cTrans.emv_hasReversal = ((resultCodeValue & 0x0200) == 0x0200);
+                                cTrans.emv_hasAdvise = ((resultCodeValue & 0x0100) == 0x0100);
+                                eRes = (EMV_RESULT_CODE)Enum.ToObject(typeof(EMV_RESULT_CODE), (resultCodeValue & 0xFD1F));
                                 hasContainerTag = true;
                             }
                             string encryptedData = "";
@@ -1280,7 +1278,7 @@ namespace Augusta_parse
                             {
                                 byte[] encryTLV = Common.getByteArray(encryptedData);
                                 byte[] temp = new byte[encryTLV.Length - 6];
-                                Array.Copy(encryTLV, (int)3, temp, 0, temp.Length);
+                                Array.Copy(encryTLV, 3, temp, 0, temp.Length);
                                 Common.parserEnhancedEncryptionMSRFormat(cTrans, temp);
                             }
                             string attributeS = "";
@@ -1394,7 +1392,7 @@ namespace Augusta_parse
                     }
                     if (resData.Length == 9)
                     {
-                        if (0x15 == resData[3])
+                        if (Common.NAK == resData[3])
                         {
                             IDT_Device.cardSwiped = false;
                             IDT_Device.sendCallback(DeviceState.IDT_Device_ICCNotify, null, cTrans, null, (RETURN_CODE)Enum.ToObject(typeof(RETURN_CODE), resData[4] * 256 + resData[5]));
@@ -1404,7 +1402,7 @@ namespace Augusta_parse
                     }
                     else if (resData.Length == 3)
                     {
-                        if (0x15 == resData[0])
+                        if (Common.NAK == resData[0])
                         {
                             IDT_Device.cardSwiped = false;
                             IDT_Device.sendCallback(DeviceState.IDT_Device_ICCNotify, null, cTrans, null, (RETURN_CODE)Enum.ToObject(typeof(RETURN_CODE), resData[1] * 256 + resData[2]));
@@ -1414,7 +1412,7 @@ namespace Augusta_parse
                     }
                     else if (resData.Length == 10)
                     {
-                        if (0x15 == resData[4])
+                        if (Common.NAK == resData[4])
                         {
                             IDT_Device.sendCallback(DeviceState.IDT_Device_ICCNotify, null, null, null, (RETURN_CODE)Enum.ToObject(typeof(RETURN_CODE), resData[5] * 256 + resData[6]));
                             IDT_Device.resetSDKStatus();
@@ -1425,7 +1423,7 @@ namespace Augusta_parse
                     {
                         if (!hasCheckDataKeyResp)
                         {
-                            if (resData.Length > 10 && resData[3] != 0x06)
+                            if (resData.Length > 10 && resData[3] != Common.ACK)
                             {
                                 byte[] temp2 = new byte[resData.Length - 6];
                                 Array.Copy(resData, 3, temp2, 0, temp2.Length);
@@ -1474,7 +1472,6 @@ namespace Augusta_parse
                         if (resData[resData.Length - 1] == 0x0D && resData[0] != 0x00)
                         {
                             byte[] tempData = (byte[])resData.Clone();
-                            resData = null;
                             resData = new byte[tempData.Length + 1];
                             System.Buffer.BlockCopy(tempData, 0, resData, 1, tempData.Length);
                             resData[0] = 0x00;
@@ -1771,28 +1768,28 @@ namespace Augusta_parse
                                                     cTrans.isCTLS = (int)CTLS_STATE.CTLS_NATIVE;
                                                 }
                                                 IDTTransactionData.setTransactionAttributes(resData[14], ref cTrans);
-                                                int tempIndex2 = 15;
-                                                int tempIndex3 = 0;
+                                                int tlvIndex = 15;
+                                                int tlvLength = 0;
                                                 Dictionary<string, string> tempDic = null;
                                                 int tempTag;
                                                 byte[] tempTagBytes = null;
-                                                while (tempIndex2 < resData.Length - 3)
+                                                while (tlvIndex < resData.Length - 3)
                                                 {
-                                                    if (resData[tempIndex2] == 0x01)
+                                                    if (resData[tlvIndex] == 0x01)
                                                     {
-                                                        tempTag = Common.getNextTag(resData, tempIndex2, ref tempDic, ref tempIndex3);
+                                                        tempTag = Common.getNextTag(resData, tlvIndex, ref tempDic, ref tlvLength);
                                                         cTrans.emv_clearingRecord = Common.encodeTags(tempDic);
-                                                        tempIndex2 += tempIndex3;
+                                                        tlvIndex += tlvLength;
                                                     }
                                                     else
                                                     {
-                                                        if (resData[tempIndex2] == 0x00)
+                                                        if (resData[tlvIndex] == 0x00)
                                                         {
-                                                            tempIndex2++;
+                                                            tlvIndex++;
                                                         }
-                                                        tempTag = Common.getNextTag(resData, tempIndex2, ref tempDic, ref tempIndex3);
+                                                        tempTag = Common.getNextTag(resData, tlvIndex, ref tempDic, ref tlvLength);
                                                         tempTagBytes = Common.encodeTags(tempDic);
-                                                        tempIndex2 += tempIndex3;
+                                                        tlvIndex += tlvLength;
                                                         switch (tempTag)
                                                         {
                                                             case 0:     // Unencrypted
@@ -1966,7 +1963,7 @@ namespace Augusta_parse
                     {
                         byte[] encryTLV = Common.getByteArray(encryptedData);
                         byte[] temp = new byte[encryTLV.Length - 6];
-                        Array.Copy(encryTLV, (int)3, temp, 0, temp.Length);
+                        Array.Copy(encryTLV, 3, temp, 0, temp.Length);
                         Common.parserEnhancedEncryptionMSRFormat(cTrans, temp);
                     }
                     string attributeS = "";

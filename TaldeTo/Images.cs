@@ -895,14 +895,14 @@ namespace TaldeTo
 				return reply;
 			}
 
-			string datablock = http_reply.recvdata;
-			reply.response = Utility.XMLExtract(datablock, "response");
-			reply.responsecode = Utility.XMLExtract(datablock, "responsecode");
-			reply.description = Utility.XMLExtract(datablock, "description");
-			reply.responseurl = Utility.XMLExtract(datablock, "responseurl");
-			reply.filetype = Utility.XMLExtract(datablock, "filetype");
-			reply.fileformat = Utility.XMLExtract(datablock, "fileformat");
-			reply.imagedata = Utility.XMLExtract(datablock, "imagedata");
+			string xmldata = http_reply.recvdata;
+			reply.response = Utility.XMLExtract(xmldata, "response");
+			reply.responsecode = Utility.XMLExtract(xmldata, "responsecode");
+			reply.description = Utility.XMLExtract(xmldata, "description");
+			reply.responseurl = Utility.XMLExtract(xmldata, "responseurl");
+			reply.filetype = Utility.XMLExtract(xmldata, "filetype");
+			reply.fileformat = Utility.XMLExtract(xmldata, "fileformat");
+			reply.imagedata = Utility.XMLExtract(xmldata, "imagedata");
 			return reply;
 		}
 
@@ -930,14 +930,14 @@ namespace TaldeTo
 				return reply;
 			}
 
-			string datablock = http_reply.recvdata;
-			reply.response = Utility.XMLExtract(datablock, "response");
-			reply.responsecode = Utility.XMLExtract(datablock, "responsecode");
-			reply.description = Utility.XMLExtract(datablock, "description");
-			reply.responseurl = Utility.XMLExtract(datablock, "responseurl");
-			reply.filetype = Utility.XMLExtract(datablock, "filetype");
-			reply.fileformat = Utility.XMLExtract(datablock, "fileformat");
-			reply.imagedata = Utility.XMLExtract(datablock, "imagedata");
+			string xmldata = http_reply.recvdata;
+			reply.response = Utility.XMLExtract(xmldata, "response");
+			reply.responsecode = Utility.XMLExtract(xmldata, "responsecode");
+			reply.description = Utility.XMLExtract(xmldata, "description");
+			reply.responseurl = Utility.XMLExtract(xmldata, "responseurl");
+			reply.filetype = Utility.XMLExtract(xmldata, "filetype");
+			reply.fileformat = Utility.XMLExtract(xmldata, "fileformat");
+			reply.imagedata = Utility.XMLExtract(xmldata, "imagedata");
 			return reply;
 		}
 
@@ -965,14 +965,14 @@ namespace TaldeTo
 				return reply;
 			}
 
-			string datablock = http_reply.recvdata;
-			reply.response = Utility.XMLExtract(datablock, "response");
-			reply.responsecode = Utility.XMLExtract(datablock, "responsecode");
-			reply.description = Utility.XMLExtract(datablock, "description");
-			reply.responseurl = Utility.XMLExtract(datablock, "responseurl");
-			reply.filetype = Utility.XMLExtract(datablock, "filetype");
-			reply.fileformat = Utility.XMLExtract(datablock, "fileformat");
-			reply.imagedata = Utility.XMLExtract(datablock, "imagedata");
+			string xmldata = http_reply.recvdata;
+			reply.response = Utility.XMLExtract(xmldata, "response");
+			reply.responsecode = Utility.XMLExtract(xmldata, "responsecode");
+			reply.description = Utility.XMLExtract(xmldata, "description");
+			reply.responseurl = Utility.XMLExtract(xmldata, "responseurl");
+			reply.filetype = Utility.XMLExtract(xmldata, "filetype");
+			reply.fileformat = Utility.XMLExtract(xmldata, "fileformat");
+			reply.imagedata = Utility.XMLExtract(xmldata, "imagedata");
 			return reply;
 		}
 
@@ -1000,12 +1000,12 @@ namespace TaldeTo
 				return reply;
 			}
 
-			string datablock = http_reply.recvdata;
-			reply.response = Utility.XMLExtract(datablock, "response");
-			reply.responsecode = Utility.XMLExtract(datablock, "responsecode");
-			reply.description = Utility.XMLExtract(datablock, "description");
-			reply.responseurl = Utility.XMLExtract(datablock, "responseurl");
-			reply.datablock = Utility.XMLExtract(datablock, "datablock");
+			string xmldata = http_reply.recvdata;
+			reply.response = Utility.XMLExtract(xmldata, "response");
+			reply.responsecode = Utility.XMLExtract(xmldata, "responsecode");
+			reply.description = Utility.XMLExtract(xmldata, "description");
+			reply.responseurl = Utility.XMLExtract(xmldata, "responseurl");
+			reply.datablock = Utility.XMLExtract(xmldata, "datablock");
 			return reply;
 		}
 
@@ -1033,12 +1033,12 @@ namespace TaldeTo
 				return reply;
 			}
 
-			string datablock = http_reply.recvdata;
-			reply.response = Utility.XMLExtract(datablock, "response");
-			reply.responsecode = Utility.XMLExtract(datablock, "responsecode");
-			reply.description = Utility.XMLExtract(datablock, "description");
-			reply.responseurl = Utility.XMLExtract(datablock, "responseurl");
-			reply.datablock = Utility.XMLExtract(datablock, "datablock");
+			string xmldata = http_reply.recvdata;
+			reply.response = Utility.XMLExtract(xmldata, "response");
+			reply.responsecode = Utility.XMLExtract(xmldata, "responsecode");
+			reply.description = Utility.XMLExtract(xmldata, "description");
+			reply.responseurl = Utility.XMLExtract(xmldata, "responseurl");
+			reply.datablock = Utility.XMLExtract(xmldata, "datablock");
 			return reply;
 		}
 
@@ -1066,12 +1066,12 @@ namespace TaldeTo
 				return reply;
 			}
 
-			string datablock = http_reply.recvdata;
-			reply.response = Utility.XMLExtract(datablock, "response");
-			reply.responsecode = Utility.XMLExtract(datablock, "responsecode");
-			reply.description = Utility.XMLExtract(datablock, "description");
-			reply.responseurl = Utility.XMLExtract(datablock, "responseurl");
-			reply.datablock = Utility.XMLExtract(datablock, "datablock");
+			string xmldata = http_reply.recvdata;
+			reply.response = Utility.XMLExtract(xmldata, "response");
+			reply.responsecode = Utility.XMLExtract(xmldata, "responsecode");
+			reply.description = Utility.XMLExtract(xmldata, "description");
+			reply.responseurl = Utility.XMLExtract(xmldata, "responseurl");
+			reply.datablock = Utility.XMLExtract(xmldata, "datablock");
 			return reply;
 		}
 
@@ -1083,18 +1083,18 @@ namespace TaldeTo
 			string senddata = request.Serialize();
 			int to = (timeout == 0 ? 60 : timeout);
 
-			HttpPostReplyImage reply2 = Utility.HttpPostImage(url, senddata, to, Proxy, UsePreconfigProxy);
+			HttpPostReplyImage http_reply = Utility.HttpPostImage(url, senddata, to, Proxy, UsePreconfigProxy);
 
 			if (debug)
 			{
-				reply.senddata = reply2.senddata;
-				reply.recvdata = reply2.recvdata;
+				reply.senddata = http_reply.senddata;
+				reply.recvdata = http_reply.recvdata;
 			}
-			reply.response = reply2.response;
-			reply.responsecode = reply2.responsecode.ToString();
-			reply.description = reply2.description;
-			reply.responseurl = reply2.responseurl;
-			reply.image = reply2.datablock;
+			reply.response = http_reply.response;
+			reply.responsecode = http_reply.responsecode.ToString();
+			reply.description = http_reply.description;
+			reply.responseurl = http_reply.responseurl;
+			reply.image = http_reply.datablock;
 			return reply;
 		}
 
@@ -1106,18 +1106,18 @@ namespace TaldeTo
 			string senddata = request.Serialize();
 			int to = (timeout == 0 ? 60 : timeout);
 
-			HttpPostReplyText reply2 = Utility.HttpPostText(url, senddata, to, Proxy, UsePreconfigProxy);
+			HttpPostReplyText http_reply = Utility.HttpPostText(url, senddata, to, Proxy, UsePreconfigProxy);
 
 			if (debug)
 			{
-				reply.senddata = reply2.senddata;
-				reply.recvdata = reply2.recvdata;
+				reply.senddata = http_reply.senddata;
+				reply.recvdata = http_reply.recvdata;
 			}
-			reply.response = reply2.response;
-			reply.responsecode = reply2.responsecode.ToString();
-			reply.description = reply2.description;
-			reply.responseurl = reply2.responseurl;
-			reply.receipttext = reply2.datablock;
+			reply.response = http_reply.response;
+			reply.responsecode = http_reply.responsecode.ToString();
+			reply.description = http_reply.description;
+			reply.responseurl = http_reply.responseurl;
+			reply.receipttext = http_reply.datablock;
 			return reply;
 		}
 
@@ -1131,32 +1131,32 @@ namespace TaldeTo
 
 			if (request.xml == "1" || request.xml.ToLower() == "yes")
 			{
-				HttpPostReply reply2 = Utility.HttpPost(url, senddata, to, Proxy, UsePreconfigProxy);
+				HttpPostReply http_reply = Utility.HttpPost(url, senddata, to, Proxy, UsePreconfigProxy);
 				if (debug)
 				{
-					reply.senddata = reply2.senddata;
-					reply.recvdata = reply2.recvdata;
+					reply.senddata = http_reply.senddata;
+					reply.recvdata = http_reply.recvdata;
 				}
-				string datablock = reply2.recvdata;
-				reply.response = Utility.XMLExtract(datablock, "response");
-				reply.responsecode = Utility.XMLExtract(datablock, "responsecode");
-				reply.description = Utility.XMLExtract(datablock, "description");
-				reply.responseurl = Utility.XMLExtract(datablock, "responseurl");
-				reply.receipttext = ("<datablock>" + Utility.XMLExtract(datablock, "datablock") + "</datablock>");
+				string xmldata = http_reply.recvdata;
+				reply.response = Utility.XMLExtract(xmldata, "response");
+				reply.responsecode = Utility.XMLExtract(xmldata, "responsecode");
+				reply.description = Utility.XMLExtract(xmldata, "description");
+				reply.responseurl = Utility.XMLExtract(xmldata, "responseurl");
+				reply.receipttext = ("<datablock>" + Utility.XMLExtract(xmldata, "datablock") + "</datablock>");
 			}
 			else
 			{
-				HttpPostReplyText reply2 = Utility.HttpPostText(url, senddata, to, Proxy, UsePreconfigProxy);
+				HttpPostReplyText http_reply = Utility.HttpPostText(url, senddata, to, Proxy, UsePreconfigProxy);
 				if (debug)
 				{
-					reply.senddata = reply2.senddata;
-					reply.recvdata = reply2.recvdata;
+					reply.senddata = http_reply.senddata;
+					reply.recvdata = http_reply.recvdata;
 				}
-				reply.response = reply2.response;
-				reply.responsecode = reply2.responsecode.ToString();
-				reply.description = reply2.description;
-				reply.responseurl = reply2.responseurl;
-				reply.receipttext = reply2.datablock;
+				reply.response = http_reply.response;
+				reply.responsecode = http_reply.responsecode.ToString();
+				reply.description = http_reply.description;
+				reply.responseurl = http_reply.responseurl;
+				reply.receipttext = http_reply.datablock;
 			}
 			return reply;
 		}
@@ -1185,14 +1185,14 @@ namespace TaldeTo
 				return reply;
 			}
 
-			string datablock = http_reply.recvdata;
-			reply.response = Utility.XMLExtract(datablock, "response");
-			reply.responsecode = Utility.XMLExtract(datablock, "responsecode");
-			reply.description = Utility.XMLExtract(datablock, "description");
-			reply.responseurl = Utility.XMLExtract(datablock, "responseurl");
-			string email_result = Utility.XMLExtract(datablock, "email_result");
-			string cc_result = Utility.XMLExtract(datablock, "cc_result");
-			string sms_result = Utility.XMLExtract(datablock, "sms_result");
+			string xmldata = http_reply.recvdata;
+			reply.response = Utility.XMLExtract(xmldata, "response");
+			reply.responsecode = Utility.XMLExtract(xmldata, "responsecode");
+			reply.description = Utility.XMLExtract(xmldata, "description");
+			reply.responseurl = Utility.XMLExtract(xmldata, "responseurl");
+			string email_result = Utility.XMLExtract(xmldata, "email_result");
+			string cc_result = Utility.XMLExtract(xmldata, "cc_result");
+			string sms_result = Utility.XMLExtract(xmldata, "sms_result");
 			reply.email_result = new SendReceiptResult();
 			reply.email_result.status = Utility.XMLExtract(email_result, "status");
 			reply.email_result.info = Utility.XMLExtract(email_result, "info");

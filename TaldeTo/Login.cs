@@ -193,10 +193,9 @@ namespace TaldeTo {
       }
 
       public string Serialize() {
-        String result = Utility.parameters(Utility.required("username", Utility.UrlEncode(username))
+        return Utility.parameters(Utility.required("username", Utility.UrlEncode(username))
                                          + Utility.and(Utility.defaulted("password", Utility.UrlEncode(password), ""))
                                          );
-        return result;
       }
     }
 
@@ -218,11 +217,10 @@ namespace TaldeTo {
       }
 
       public string Serialize() {
-        String result = Utility.parameters(Utility.required("username", Utility.UrlEncode(username))
+        return Utility.parameters(Utility.required("username", Utility.UrlEncode(username))
                                           +Utility.and(Utility.defaulted("password", Utility.UrlEncode(password), ""))
         )+ Utility.and(Utility.defaulted("clientid", Utility.UrlEncode(clientid.ToString()), "0"))
          + Utility.and(Utility.defaulted("siteid", Utility.UrlEncode(siteid.ToString()), "0"));
-        return result;
       }
     }
 
@@ -240,10 +238,9 @@ namespace TaldeTo {
       }
 
       public string Serialize() {
-        String result = Utility.parameters(Utility.required("username", Utility.UrlEncode(username))
+        return Utility.parameters(Utility.required("username", Utility.UrlEncode(username))
                                           + Utility.and(Utility.defaulted("password", Utility.UrlEncode(password), ""))
         );
-        return result;
       }
     }
 
@@ -359,10 +356,10 @@ namespace TaldeTo {
          try {
            var search = (_ClientList ?? "").ToUpper(); var value2 = (_ClientList ?? "");
            while (search.Contains("</CLIENT>")) {
-             String site = value2.Substring(0, search.IndexOf("</CLIENT>") + 9);
-             search = search.Remove(0, site.Length); value2 = value2.Remove(0, site.Length);
+             String client = value2.Substring(0, search.IndexOf("</CLIENT>") + 9);
+             search = search.Remove(0, client.Length); value2 = value2.Remove(0, client.Length);
              Client newclient = new Client();
-             newclient.DeSerialize(site);
+             newclient.DeSerialize(client);
              clients.Add(newclient);
            }
          } catch { }
@@ -382,9 +379,8 @@ namespace TaldeTo {
       String endpoint = transURL + "/wswebservices/login.asmx/GetUserSettings2";
       String sendbuffer = "";
       sendbuffer += request.Serialize();
-      HttpPostReply response = null;
       if (timeout == 0) { timeout = 60; }
-      response = Utility.HttpPost(endpoint, sendbuffer, timeout, Proxy, UsePreconfigProxy);
+      HttpPostReply response = Utility.HttpPost(endpoint, sendbuffer, timeout, Proxy, UsePreconfigProxy);
       if (debug) { reply.senddata = response.senddata; reply.recvdata = response.recvdata; }
       if (response.response.Trim().ToUpper() != "SUCCESS") {
         reply.response = response.response;
@@ -427,9 +423,8 @@ namespace TaldeTo {
       String endpoint = transURL + "/wswebservices/login.asmx/GetUserClientSite3";
       String sendbuffer = "";
       sendbuffer += request.Serialize();
-      HttpPostReply response = null;
       if (timeout ==0) { timeout = 60; }
-      response = Utility.HttpPost(endpoint, sendbuffer, timeout, Proxy, UsePreconfigProxy);
+      HttpPostReply response = Utility.HttpPost(endpoint, sendbuffer, timeout, Proxy, UsePreconfigProxy);
       if (debug) { reply.senddata = response.senddata; reply.recvdata = response.recvdata; }
       if (response.response.Trim().ToUpper() != "SUCCESS") {
         reply.response = response.response;
@@ -455,9 +450,8 @@ namespace TaldeTo {
       String endpoint = transURL + "/wswebservices/login.asmx/GetUserClients";
       String sendbuffer = "";
       sendbuffer += request.Serialize();
-      HttpPostReply response = null;
       if (timeout == 0) { timeout = 60; }
-      response = Utility.HttpPost(endpoint, sendbuffer, timeout, Proxy, UsePreconfigProxy);
+      HttpPostReply response = Utility.HttpPost(endpoint, sendbuffer, timeout, Proxy, UsePreconfigProxy);
       if (debug) { reply.senddata = response.senddata; reply.recvdata = response.recvdata; }
       if (response.response.Trim().ToUpper() != "SUCCESS") {
         reply.response = response.response;

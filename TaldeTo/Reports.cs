@@ -1239,7 +1239,6 @@ namespace TaldeTo
 					openauths = new List<BatchTransaction>();
 					try
 					{
-						openauths = new List<BatchTransaction>();
 						string tmpbatchs = ( _OpenBatchReport ?? "" ).ToUpper();
 						string tmpbatchsorig = _OpenBatchReport ?? "";
 						while ( tmpbatchs.Contains( "</BATCHTRANSACTION>" ) )

@@ -26,8 +26,7 @@ namespace TaldeTo {
     public static string FieldList_FileName() {
       var assyloc = System.IO.Path.GetDirectoryName(Path.GetFullPath(Assembly.GetEntryAssembly().Location));
       if (!Directory.Exists(assyloc)) { Directory.CreateDirectory(assyloc); }
-      var file = Path.Combine(assyloc, "FieldDefinitions.cfg");
-      return file;
+      return Path.Combine(assyloc, "FieldDefinitions.cfg");
     }
 
     public Boolean Load(Boolean allowed) {
@@ -78,12 +77,12 @@ namespace TaldeTo {
         }
       }
       if (xd.DocumentElement == null) {
-        var remove = xd.CreateNode(XmlNodeType.XmlDeclaration, "", "");
-        xd.AppendChild(remove);
+        var declarationnode = xd.CreateNode(XmlNodeType.XmlDeclaration, "", "");
+        xd.AppendChild(declarationnode);
       }
       if (xd.GetElementsByTagName(parentnodepath).Count ==0) {
-        var remove = xd.CreateNode(XmlNodeType.Element, parentnodepath, "");
-        xd.AppendChild(remove);
+        var newparentnode = xd.CreateNode(XmlNodeType.Element, parentnodepath, "");
+        xd.AppendChild(newparentnode);
       }
       var rootnode = xd.SelectSingleNode(parentnodepath);
       if (rootnode != null) {
@@ -133,16 +132,16 @@ namespace TaldeTo {
 
     public Boolean Add(String key, string value, Boolean suppress_exceptions = false) {
       Boolean result = false;
-      var okey = FixKeyCase(key ?? "");
-      if (ValidateKey(okey)) {
+      var fixedkey = FixKeyCase(key ?? "");
+      if (ValidateKey(fixedkey)) {
         result = true;
-        if (Values.Keys.Contains(okey)) {
-          Values[okey] = value;
+        if (Values.Keys.Contains(fixedkey)) {
+          Values[fixedkey] = value;
         } else {
-          Values.Add(okey, value);
+          Values.Add(fixedkey, value);
         }
       } else {
-        var error = "Error During Add(" + okey + ", " + value + ") : Invalid Key";
+        var error = "Error During Add(" + fixedkey + ", " + value + ") : Invalid Key";
         Errors.Add(error);
         if (!suppress_exceptions) { throw new Exception(error); }
       }
@@ -195,13 +194,13 @@ namespace TaldeTo {
       String result = "";
       if (Values.Keys.Count > 0) {
         foreach (string header in Values.Keys) {
-          bool Skip = true;
+          bool keep = true;
           if (Fields2Skip != null) {
             foreach (var val in Fields2Skip) {
-              if (header.Trim().ToUpper() == val.Trim().ToUpper()) { Skip = false; }
+              if (header.Trim().ToUpper() == val.Trim().ToUpper()) { keep = false; }
             }
           }
-          if (Skip) {
+          if (keep) {
             if (!string.IsNullOrWhiteSpace(Values[header])) {
               result += Utility.optionalxml(header, Utility.UrlEncode(Values[header]));
             }

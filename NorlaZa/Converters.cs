@@ -341,7 +341,7 @@ namespace NorlaZa
         // Unmangle a Generic type name
         private static string UnmangleGenericName(string mangledName, Type[] genericTypeArguments)
         {
-            string unmangledName = mangledName.Substring(0, mangledName.IndexOf("`"));;
+            string unmangledName = mangledName.Substring(0, mangledName.IndexOf("`"));
             foreach (Type t in genericTypeArguments)
             {
                 unmangledName += "Of" + t.Name;

@@ -263,8 +263,7 @@ namespace TaldeToAugustaKBSpeed
       hwAugusta = new Augusta.HALInterface();
       // Get the Augusta Speed
       DeviceConnectRequest request = new DeviceConnectRequest();
-      DeviceConnectReply reply = new DeviceConnectReply();
-      reply = hwAugusta.DeviceConnect(request, null);
+      DeviceConnectReply reply = hwAugusta.DeviceConnect(request, null);
       if (reply.response.ToUpper().IndexOf("SUCCESS") > -1)
       {
         GetAugustaSpeed();

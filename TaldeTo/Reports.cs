@@ -970,8 +970,8 @@ namespace TaldeTo
 				password = "";
 				clientid = 0;
 				siteid = 0;
-				startdate = DateTime.Today.ToString( "MM/dd/yy" );
-				enddate = DateTime.Today.ToString( "MM/dd/yy" );
+				startdate = DateTime.Today.ToString( "MM/dd/yy", System.Globalization.CultureInfo.InvariantCulture );
+				enddate = DateTime.Today.ToString( "MM/dd/yy", System.Globalization.CultureInfo.InvariantCulture );
 				firstname = "";
 				lastname = "";
 				city = "";
@@ -1077,8 +1077,8 @@ namespace TaldeTo
 				username = "";
 				password = "";
 				siteid = 0;
-				startdate = DateTime.Today.ToString( "MM/dd/yy" );
-				enddate = DateTime.Today.ToString( "MM/dd/yy" );
+				startdate = DateTime.Today.ToString( "MM/dd/yy", System.Globalization.CultureInfo.InvariantCulture );
+				enddate = DateTime.Today.ToString( "MM/dd/yy", System.Globalization.CultureInfo.InvariantCulture );
 			}
 
 			/// <summary>
@@ -1481,6 +1481,7 @@ namespace TaldeTo
 						transaction.phone = Utility.XMLExtract( _Transaction, "phone" );
 						transaction.email = Utility.XMLExtract( _Transaction, "email" );
 						transaction.proc_response = Utility.XMLExtract( _Transaction, "proc_response" );
+						transaction.clerkname = Utility.XMLExtract( _Transaction, "clerkname" );
 						transaction.po = Utility.XMLExtract( _Transaction, "po" );
 						transaction.salestax = Utility.XMLExtract( _Transaction, "salestax" );
 						transaction.salestaxtype = Utility.XMLExtract( _Transaction, "salestaxtype" );
@@ -1715,7 +1716,7 @@ namespace TaldeTo
 						string tmpbatchesorig = _Batches ?? "";
 						while ( tmpbatches.Contains( "</BATCHTRANSACTION>" ) )
 						{
-							string batch = tmpbatchesorig.Substring( 0, tmpbatches.IndexOf( "</BATCHTRANSACTION>" ) + 14 );
+							string batch = tmpbatchesorig.Substring( 0, tmpbatches.IndexOf( "</BATCHTRANSACTION>" ) + ( "</BATCHTRANSACTION>" ).Length );
 							tmpbatches = tmpbatches.Remove( 0, batch.Length );
 							tmpbatchesorig = tmpbatchesorig.Remove( 0, batch.Length );
 							Reports.BatchTransaction bt = new Reports.BatchTransaction();

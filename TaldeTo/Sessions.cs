@@ -643,7 +643,7 @@ namespace TaldeTo
             // Reinitialize object to null values
             public void Clear()
             {
-                username = ""; password = ""; clientid = 0; siteid = 0; startdate = System.DateTime.Today.ToString("MM/dd/yy"); enddate = System.DateTime.Today.ToString("MM/dd/yy"); sessionid = ""; amount = ""; approvedamt = ""; transtype = ""; cardpart = ""; approved = ""; gateid = 0; completed = ""; cancelled = ""; reverseorder = "";
+                username = ""; password = ""; clientid = 0; siteid = 0; startdate = System.DateTime.Today.ToString("MM/dd/yy", System.Globalization.CultureInfo.InvariantCulture); enddate = System.DateTime.Today.ToString("MM/dd/yy", System.Globalization.CultureInfo.InvariantCulture); sessionid = ""; amount = ""; approvedamt = ""; transtype = ""; cardpart = ""; approved = ""; gateid = 0; completed = ""; cancelled = ""; reverseorder = "1";
             }
 			public string Serialize()
 			{
@@ -652,7 +652,7 @@ namespace TaldeTo
 				builder +=Utility. and (Utility. defaulted ("password", Utility.UrlEncode(password), ""));
 				builder +=Utility. and (Utility. required ("startdate", Utility.UrlEncode(startdate)));
 				builder +=Utility. and (Utility. required ("enddate", Utility.UrlEncode(enddate)));
-				builder +=Utility. and (Utility. required ("searchxml",(Utility. xml("search", Utility. xml ("clientid", clientid.ToString(), true) + Utility. xml ("siteid", siteid.ToString(), true) + Utility. xml ("sessionid", sessionid.ToString(), true) + Utility. xml ("amount", amount, true) + Utility. xml ("approvedamt", approvedamt, true) + Utility. xml ("transtype", transtype, true) + Utility. xml ("cardpart", cardpart, true) + Utility. xml ("approved", approved, true) + Utility. xml ("gateid", gateid.ToString(), true) + Utility. xml ("completed", completed.ToString(), true) + Utility. xml ("cancelled", cancelled.ToString(), true) + Utility. xml ("reverseorder", "1", true), false))));
+				builder +=Utility. and (Utility. required ("searchxml",(Utility. xml("search", Utility. xml ("clientid", clientid.ToString(), true) + Utility. xml ("siteid", siteid.ToString(), true) + Utility. xml ("sessionid", sessionid.ToString(), true) + Utility. xml ("amount", amount, true) + Utility. xml ("approvedamt", approvedamt, true) + Utility. xml ("transtype", transtype, true) + Utility. xml ("cardpart", cardpart, true) + Utility. xml ("approved", approved, true) + Utility. xml ("gateid", gateid.ToString(), true) + Utility. xml ("completed", completed.ToString(), true) + Utility. xml ("cancelled", cancelled.ToString(), true) + Utility. xml ("reverseorder", reverseorder, true), false))));
 				return Utility.parameters (builder);
 			}
         }

@@ -28,7 +28,7 @@ namespace Example
             var batch = transact.CloseBatch(new Transact.CloseBatchRequest(user, password, 1, ""));
             Console.WriteLine("CloseBatch: " + batch.response + ", " + batch.description);
 
-            string today = DateTime.Today.ToString("MM/dd/yy");
+            string today = DateTime.Today.ToString("MM/dd/yy", System.Globalization.CultureInfo.InvariantCulture);
             var history = new Reports(gateway).GetBatchHistory(new Reports.GetBatchHistoryRequest(user, password, 1, today, today));
             Console.WriteLine("GetBatchHistory: " + history.response + ", " + history.batches.Count + " batches today");
 

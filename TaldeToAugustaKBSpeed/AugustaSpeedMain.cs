@@ -216,9 +216,10 @@ namespace TaldeToAugustaKBSpeed
           PassthroughResult = hwAugusta.SendCommandPassthrough(Command);
         }
 
-        if (PassthroughResult.IndexOf("12013") > -1)
+        int marker = PassthroughResult.IndexOf("12013");
+        if (marker > -1 && PassthroughResult.Length > marker + 5)
         {
-          result = Convert.ToInt32("0" + PassthroughResult.Substring(5, 1));
+          result = Convert.ToInt32("0" + PassthroughResult.Substring(marker + 5, 1));
         }
       }
       catch (Exception ex)

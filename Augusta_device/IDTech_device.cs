@@ -721,7 +721,7 @@ namespace Augusta_device
                     IDTechSDK.IDT_Device.setDeviceType(type, connection, protocol);
                 }
             }
-            else if (result[0] == Common.NAK && result[1] != 0x50 && result[2] != 0x32)
+            else if (result[0] == Common.NAK && (result[1] != 0x50 || result[2] != 0x32))
             {
                 IDTechSDK.IDT_Device.sendFirmwareUpdateCallback(IDT_DEVICE_Types.CARDSCAN_US, notificationCallback, (RETURN_CODE)((result[1] << 8) + result[2]));
                 IDTechSDK.IDT_Device.firmwareUpdate = false;
@@ -2057,11 +2057,11 @@ namespace Augusta_device
         {
             if (frequency < 1000 || frequency > 20000)
             {
-                return IDTechSDK.RETURN_CODE.SRED_DEVICE_FAIL_SYNC_TIME;
+                return IDTechSDK.RETURN_CODE.INVALID_DATA;
             }
             if (duration < 1 || duration > 65525)
             {
-                return IDTechSDK.RETURN_CODE.SRED_DEVICE_FAIL_SYNC_TIME;
+                return IDTechSDK.RETURN_CODE.INVALID_DATA;
             }
             byte[] response = new byte[1];
             byte[] cmd = new byte[1];
@@ -2362,9 +2362,9 @@ namespace Augusta_device
                 {
                     return (IDTechSDK.RETURN_CODE)((result[1] << 8) + result[2]);
                 }
-                if (result[3] != IDTechSDK.Common.ACK)
+                if (result.Length < 4 || result[3] != IDTechSDK.Common.ACK)
                 {
-                    if (result.Length == 3 || result.Length == 6)
+                    if (result.Length == 6)
                     {
                         if (result[3] == IDTechSDK.Common.NAK)
                         {

@@ -187,6 +187,7 @@ namespace Augusta_config
                 return RETURN_CODE.RETURN_CODE_DO_FAIL;
             }
             IDTechSDK.IDT_Device.softwareControlMSRLED = !firmwareControlMSRLED;
+            IDTechSDK.IDT_Device.softwareControlICCLED = !firmwareControlICCLED;
 
             return rt;
         }
@@ -411,6 +412,11 @@ namespace Augusta_config
             {
                 msr = true;
                 icc = false;
+            }
+            else if ((settings & 0x03) == 0x02)
+            {
+                msr = false;
+                icc = true;
             }
             else if ((settings & 0x03) == 0x03)
             {

@@ -41,6 +41,7 @@ namespace Augusta_KB_msr
             if (sendBuffer.Length < 2) return IDTechSDK.RETURN_CODE.MP_ERROR_INVALID_COMMAND_BYTE;
 
             returnCode = IDTechSDK.IDTechComm.sendCommand(sendBuffer, ref rStatus, withResponse);
+            if (returnCode != IDTechSDK.RETURN_CODE.MP_SUCCESS) return returnCode;
 
             var cardAction = IDTechSDK.CARD_ACTION.Collecting;
             IDTechSDK.IDT_Device.sendCallback(IDTechSDK.DeviceState.SWIPE, new byte[] { (byte)cardAction });
@@ -57,7 +58,7 @@ namespace Augusta_KB_msr
 
             if (isBufferMode)
             {
-                sendBuffer = IDTechSDK.Common.getByteArray("531A0132");
+                sendBuffer = IDTechSDK.Common.getByteArray(withNotification ? "531A0133" : "531A0132");
             }
             else
             {
@@ -139,7 +140,7 @@ namespace Augusta_KB_msr
                     {
                         enable = true;
                         isBufferMode = true;
-                        withNotification = true;
+                        withNotification = false;
                     }
                     else if (functionStatus == 0x33) //3
                     {

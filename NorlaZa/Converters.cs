@@ -104,7 +104,8 @@ namespace NorlaZa
                         {
                             // Copy incoming value into the property
                             int intValue;
-                            int.TryParse(dict_value, out intValue);
+                            // A value that is not a number is left over, as an unknown key is
+                            if (!int.TryParse(dict_value, out intValue)) break;
                             item.SetValue(result, intValue);
                         }
                         else if (item.PropertyType.Name.ToLower() == "string")
@@ -177,7 +178,7 @@ namespace NorlaZa
                         xmlMember = new XElement(((FieldInfo)memInfo).Name);
                         if (((FieldInfo)memInfo).FieldType.Name.Equals("Nullable`1[]"))
                         {
-                            xmlMember.SetAttributeValue("Type", UnmangleGenericName(((FieldInfo)memInfo).FieldType.Name, ((FieldInfo)memInfo).FieldType.GetGenericArguments()) + "[]");
+                            xmlMember.SetAttributeValue("Type", UnmangleGenericName(((FieldInfo)memInfo).FieldType.Name, ((FieldInfo)memInfo).FieldType.GetElementType().GetGenericArguments()) + "[]");
                         }
                         else
                         {
@@ -198,7 +199,7 @@ namespace NorlaZa
                         xmlMember = new XElement(((PropertyInfo)memInfo).Name);
                         if (((PropertyInfo)memInfo).PropertyType.Name.Equals("Nullable`1[]"))
                         {
-                            xmlMember.SetAttributeValue("Type", UnmangleGenericName(((PropertyInfo)memInfo).PropertyType.Name, ((PropertyInfo)memInfo).PropertyType.GetGenericArguments()) + "[]");
+                            xmlMember.SetAttributeValue("Type", UnmangleGenericName(((PropertyInfo)memInfo).PropertyType.Name, ((PropertyInfo)memInfo).PropertyType.GetElementType().GetGenericArguments()) + "[]");
                         }
                         else
                         {
@@ -274,11 +275,11 @@ namespace NorlaZa
                             count++;
                             if (item == null)
                             {
-                                xElement.Add(new XElement("Item", new XAttribute("Type", UnmangleGenericName(memberType.Name.Substring(0, memberType.Name.Length - 2), memberType.GetGenericArguments())), new XAttribute("Value", "null")));
+                                xElement.Add(new XElement("Item", new XAttribute("Type", UnmangleGenericName(memberType.Name.Substring(0, memberType.Name.Length - 2), memberType.GetElementType().GetGenericArguments())), new XAttribute("Value", "null")));
                             }
                             else
                             {
-                                xElement.Add(new XElement("Item", new XAttribute("Type", UnmangleGenericName(memberType.Name.Substring(0, memberType.Name.Length - 2), memberType.GetGenericArguments())), item));
+                                xElement.Add(new XElement("Item", new XAttribute("Type", UnmangleGenericName(memberType.Name.Substring(0, memberType.Name.Length - 2), memberType.GetElementType().GetGenericArguments())), item));
                             }
                         }
                         xElement.SetAttributeValue("Count", count.ToString());
@@ -298,7 +299,7 @@ namespace NorlaZa
                             count++;
                             if (item == null)
                             {
-                                xElement.Add(new XElement("Item", new XAttribute("Type", memberType.GetElementType().Name), new XAttribute("Value", "null")));
+                                xElement.Add(new XElement("Item", new XAttribute("Type", (memberType.GetElementType() ?? (memberType.IsGenericType ? memberType.GenericTypeArguments[0] : typeof(object))).Name), new XAttribute("Value", "null")));
                             }
                             else
                             {

@@ -1015,6 +1015,12 @@ namespace Augusta_emv
                         IDT_Device.sharedController.device_listenForCardRemoval();
                     });
                 }
+                IDT_Device.emvEvent = false;
+                if (comm != null)
+                {
+                    comm.processingEMV = false;
+                }
+                Profile.resumeListen();
                 if (OUT_data.Length == 3 || OUT_data.Length == 6 || OUT_data.Length == 7)
                 {
                     if (OUT_data[0] == (byte)DEVICE_RESPONSE_Codes.NAK)
@@ -1022,12 +1028,6 @@ namespace Augusta_emv
                 }
                 if (OUT_data.Length == 2 && OUT_data[0] == (byte)DEVICE_RESPONSE_Codes.NAK)
                     return (RETURN_CODE)((ushort)RETURN_CODE.EMV_CONTACT_ERROR + OUT_data[1]);
-                IDT_Device.emvEvent = false;
-                if (comm != null)
-                {
-                    comm.processingEMV = false;
-                }
-                Profile.resumeListen();
                 return RETURN_CODE.DEVICE_UNKOWN_FAILURE;
             }
             else
@@ -1319,6 +1319,12 @@ namespace Augusta_emv
                         IDT_Device.sharedController.device_listenForCardRemoval();
                     });
                 }
+                if (comm != null)
+                {
+                    comm.processingEMV = false;
+                }
+                Profile.resumeListen();
+
                 if (OUT_data.Length == 3 || OUT_data.Length == 6 || OUT_data.Length == 7)
                 {
                     if (OUT_data[0] == (byte)DEVICE_RESPONSE_Codes.NAK)
@@ -1326,12 +1332,6 @@ namespace Augusta_emv
                         return (RETURN_CODE)((OUT_data[1] << 8) + OUT_data[2]);
                     }
                 }
-
-                if (comm != null)
-                {
-                    comm.processingEMV = false;
-                }
-                Profile.resumeListen();
 
                 return RETURN_CODE.DEVICE_UNKOWN_FAILURE;
             }
